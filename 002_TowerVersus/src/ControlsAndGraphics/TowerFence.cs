@@ -1,0 +1,9 @@
+namespace TowerVersus
+{
+  public enum TowerFenceOptions
+  {
+    NoReplace,
+    ReplaceOne,
+    ForwardReplace
+  } ;
+}

@@ -1,0 +1,9 @@
+namespace TowerVersus
+{
+  public enum ChangeMethod
+  {
+    None,
+    Melting,
+    Snowing
+  }
+}

@@ -1,0 +1,8 @@
+namespace TowerVersus
+{
+  public enum CreepDifficulties
+  {
+    PRACTICE,
+    NORMAL,
+  }
+}

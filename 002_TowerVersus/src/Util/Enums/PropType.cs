@@ -1,0 +1,4 @@
+namespace TowerVersus
+{
+  public enum PropType { None, Rock, Crate };
+}

@@ -1,0 +1,8 @@
+namespace TowerVersus
+{
+  public enum TowerDifficulties
+  {
+    PRACTICE,
+    NORMAL,
+  }
+}
