@@ -12,7 +12,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision;
 using TowerCore.Runtime;
-using TowerCore.TowerObjects;
 
 namespace TowerVersus
 {

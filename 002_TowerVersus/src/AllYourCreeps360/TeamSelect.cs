@@ -15,8 +15,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision;
 using TowerCore.Runtime;
-using TowerCore.TowerObjects;
-using TowerCore.Parser;
 
 
 namespace TowerVersus

@@ -13,7 +13,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Collision;
 using TowerCore;
 using TowerCore.Runtime;
-using TowerCore.TowerObjects;
 
 namespace TowerVersus
 {

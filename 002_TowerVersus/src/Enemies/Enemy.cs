@@ -11,7 +11,6 @@ using TowerVersus.DrawThread;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Collision;
 using TowerVersus.AI;
-using XACT;
 using TowerVersus.Particles;
 
 namespace TowerVersus

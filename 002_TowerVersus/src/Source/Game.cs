@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using TowerCore.Runtime;
-using TowerCore.Shading;
 using System.Threading;
 
 

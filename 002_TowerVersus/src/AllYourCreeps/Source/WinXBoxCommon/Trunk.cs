@@ -10,8 +10,6 @@ using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using System.Threading;
 
-using TowerVersus.GameObjects.Towers;
-using TowerVersus.GameObjects.Creeps;
 using TowerVersus.Effects;
 
 namespace TowerVersus

@@ -10,7 +10,6 @@ using TowerCore;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using TowerCore.Pools;
 using FarseerPhysics.Dynamics;
 
 namespace TowerVersus.Particles
