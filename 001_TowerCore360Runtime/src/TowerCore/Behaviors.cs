@@ -17,6 +17,9 @@ namespace TowerCore
     /// </summary>
     public enum TowerAttackBehavior
     {
+        Wall,
+        Spread,
+        Repel,
         Beam
     }
 
@@ -25,6 +28,8 @@ namespace TowerCore
     /// </summary>
     public enum TowerDeathBehavior
     {
+        Normal,
+        SelfDestruct
     }
 
     /// <summary>
