@@ -73,6 +73,32 @@ namespace TowerVersus
         {
             _oldPad = _curPad;
             _curPad = GamePad.GetState(playerIndex);
+            //No controller for player one: the keyboard stands in for it
+            if (!_curPad.IsConnected && playerIndex == PlayerIndex.One)
+            {
+                _curPad = KeyboardPad(Keyboard.GetState());
+            }
+        }
+
+        /// <summary>
+        /// Builds a gamepad state from the keyboard: arrows are the D-pad and the left stick, Space is A,
+        /// Escape is B, X is X, Enter is Start, Q and E are the shoulders.
+        /// </summary>
+        private static GamePadState KeyboardPad(KeyboardState keys)
+        {
+            Vector2 stick = Vector2.Zero;
+            Buttons buttons = 0;
+            if (keys.IsKeyDown(Keys.Up)) { stick.Y += 1; buttons |= Buttons.DPadUp; }
+            if (keys.IsKeyDown(Keys.Down)) { stick.Y -= 1; buttons |= Buttons.DPadDown; }
+            if (keys.IsKeyDown(Keys.Left)) { stick.X -= 1; buttons |= Buttons.DPadLeft; }
+            if (keys.IsKeyDown(Keys.Right)) { stick.X += 1; buttons |= Buttons.DPadRight; }
+            if (keys.IsKeyDown(Keys.Space)) buttons |= Buttons.A;
+            if (keys.IsKeyDown(Keys.Escape)) buttons |= Buttons.B;
+            if (keys.IsKeyDown(Keys.X)) buttons |= Buttons.X;
+            if (keys.IsKeyDown(Keys.Enter)) buttons |= Buttons.Start;
+            if (keys.IsKeyDown(Keys.Q)) buttons |= Buttons.LeftShoulder;
+            if (keys.IsKeyDown(Keys.E)) buttons |= Buttons.RightShoulder;
+            return new GamePadState(stick, Vector2.Zero, 0, 0, buttons);
         }
 
         /// <summary>

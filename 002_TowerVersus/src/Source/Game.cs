@@ -338,7 +338,7 @@ namespace TowerVersus {
 
             #region Audio
             #region XACT version
-            SoundLibrary = new SoundManager();
+            SoundLibrary = SoundManager.Inst;
             
             MusicVolume = 1.35f;
             SfxVolume = 1.35f;
