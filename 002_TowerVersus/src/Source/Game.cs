@@ -134,7 +134,6 @@ namespace TowerVersus {
         public AutoResetEvent destroyParticleSystem;
         public AutoResetEvent destroyDrawSystem;
 
-        protected FrameRate fr;
 
         public SoundManager SoundLibrary;
         float _musicVolume = 1;
@@ -387,14 +386,14 @@ namespace TowerVersus {
         public void LoadTeamSelect(DrawableGameComponent dgcCurrent, GameMode gameMode) {
             TeamSelectComponent tsc = new TeamSelectComponent(this, gameMode);
             tsc.Initialize();
-            ComponentTransition compTrans = new TowerCore.Runtime.ComponentTransition(this, dgcCurrent, tsc, 0.6f, 0.6f);
+            ComponentTransition compTrans = new ComponentTransition(this, dgcCurrent, tsc, 0.6f, 0.6f);
             this.Components.Add(compTrans);
         }
 
         public void LoadTeamSelect(Dictionary<PlayerIndex, bool> template, DrawableGameComponent dgcCurrent) {
             TeamSelectComponent tsc = new TeamSelectComponent(this, template);
             tsc.Initialize();
-            ComponentTransition compTrans = new TowerCore.Runtime.ComponentTransition(this, dgcCurrent, tsc, 0.6f, 0.6f);
+            ComponentTransition compTrans = new ComponentTransition(this, dgcCurrent, tsc, 0.6f, 0.6f);
             this.Components.Add(compTrans);
 
         }
@@ -402,7 +401,7 @@ namespace TowerVersus {
         public void LoadMainGame(Dictionary<PlayerIndex, bool> template, DrawableGameComponent dgcCurrent, GameMode gameMode) {
             MainGameComponent mgc = new MainGameComponent(this, template, gameMode);
             mgc.Initialize();
-            ComponentTransition compTrans = new TowerCore.Runtime.ComponentTransition(this, dgcCurrent, mgc, 0.6f, 0.6f, false, true, false);
+            ComponentTransition compTrans = new ComponentTransition(this, dgcCurrent, mgc, 0.6f, 0.6f, false, true, false);
             this.Components.Add(compTrans);
         }
         
