@@ -43,7 +43,7 @@ namespace TowerVersus.Particles
         }
         #endregion
 
-        public void UseInitializeParticleUsingInitialPropertiesFunction()
+        public override void UseInitializeParticleUsingInitialPropertiesFunction()
         {
             ParticleInitializationFunction = this.InitializeParticleUsingCloudPropertiesFunction;
         }
@@ -73,6 +73,25 @@ namespace TowerVersus.Particles
                                     this.InitialProperties.StartColorMax, r);
             particle.EndColor = Color.Lerp(this.InitialProperties.EndColorMin,
                                     this.InitialProperties.EndColorMax, r);
+        }
+
+        //A cloud of snow thrown up around a point: white puffs that burst outward and thin away. The Y
+        //of the velocity range is the puffs' speed, the range itself their spread of directions.
+        protected override void LoadLook(GraphicsDevice cGraphicsDevice, ContentManager cContentManager)
+        {
+            InitializeTexturedQuadParticleSystem(cGraphicsDevice, cContentManager, 2000, "Particles/Smoke");
+            InitialProperties.LifetimeMin = 0.6f;
+            InitialProperties.LifetimeMax = 1.0f;
+            InitialProperties.VelocityMin = new Vector3(-1f, 0.05f, -1f);
+            InitialProperties.VelocityMax = new Vector3(1f, 0.25f, 1f);
+            InitialProperties.StartSizeMin = 0.02f;
+            InitialProperties.StartSizeMax = 0.03f;
+            InitialProperties.EndSizeMin = 0.04f;
+            InitialProperties.EndSizeMax = 0.06f;
+            InitialProperties.StartColorMin = new Color(225, 230, 245, 200);
+            InitialProperties.StartColorMax = new Color(255, 255, 255, 230);
+            InitialProperties.EndColorMin = new Color(225, 230, 245, 0);
+            InitialProperties.EndColorMax = new Color(255, 255, 255, 0);
         }
     }
 }
