@@ -26,6 +26,7 @@ namespace TowerVersus.Particles
             Enabled = true;
             t.SecondsUntilExpire = lifeTime;
             t.Reset();
+            timePassed = 0;
             if (startTimer) {
                 t.Start();
             }
