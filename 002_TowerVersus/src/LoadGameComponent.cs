@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using FarseerPhysics;
-using FarseerPhysics.DebugViews;
 using FarseerPhysics.Dynamics;
 using System.Threading;
 using TowerVersus.DrawThread;

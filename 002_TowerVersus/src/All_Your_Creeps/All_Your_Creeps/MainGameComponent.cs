@@ -17,7 +17,6 @@ using FarseerPhysics;
 using FarseerPhysics.Controllers;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Collision;
-using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Dynamics.Contacts;

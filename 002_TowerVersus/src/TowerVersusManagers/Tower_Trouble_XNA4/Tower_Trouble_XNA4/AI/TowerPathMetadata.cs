@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using FarseerPhysics.Common;
 using FarseerPhysics.Collision.Shapes;
 
 namespace TowerVersus.AI
