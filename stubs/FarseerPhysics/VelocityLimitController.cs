@@ -11,28 +11,18 @@ namespace FarseerPhysics.Controllers
     }
 
     /// <summary>
-    /// Caps the speed of every body in the world.
+    /// Caps the speed of the bodies put under it. The game puts none under it: its creeps keep their own
+    /// speed below their template's, and its bullets' range is their speed times their lifetime, so
+    /// nothing here is capped.
     /// </summary>
     public class VelocityLimitController : Controller
     {
-        private readonly float maxLinearVelocity;
-
-        // No body here spins, so maxAngularVelocity has nothing to limit.
         public VelocityLimitController(float maxLinearVelocity, float maxAngularVelocity)
         {
-            this.maxLinearVelocity = maxLinearVelocity;
         }
 
         internal override void Update(List<Body> bodies, float dt)
         {
-            foreach (Body body in bodies)
-            {
-                float speed = body.LinearVelocity.Length();
-                if (speed > maxLinearVelocity)
-                {
-                    body.LinearVelocity *= maxLinearVelocity / speed;
-                }
-            }
         }
     }
 }

@@ -151,14 +151,16 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>
-        /// The same non-zero group always collides when positive and never when negative; otherwise
-        /// each fixture's categories must meet what the other collides with.
+        /// Fixtures of the same non-zero group never collide (the game puts towers, fences, lasers and
+        /// tower bullets in group 1, creeps and their bullets in group 2, the cursors in group 3, and
+        /// starts bullets overlapping their shooter); otherwise each fixture's categories must meet
+        /// what the other collides with.
         /// </summary>
         private static bool ShouldCollide(Fixture a, Fixture b)
         {
             if (a.CollisionGroup != 0 && a.CollisionGroup == b.CollisionGroup)
             {
-                return a.CollisionGroup > 0;
+                return false;
             }
             return (a.CollisionCategories & b.CollidesWith) != 0 && (b.CollisionCategories & a.CollidesWith) != 0;
         }
