@@ -64,7 +64,7 @@ namespace TowerVersus
             this._destTower = _dest;
 
             // If shift fence is set to true, then move the fence from its current starting and ending position to another position.
-            if (towerFenceOptions != TowerFenceOptions.None)
+            if (towerFenceOptions != TowerFenceOptions.NoReplace)
             {
                 this.ShiftFence = true;
 

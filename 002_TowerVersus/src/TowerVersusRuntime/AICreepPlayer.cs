@@ -57,7 +57,7 @@ namespace TowerVersus
             {
                 switch (playerDifficulty)
                 {
-                    case CreepDifficulties.EASY:
+                    case CreepDifficulties.PRACTICE:
                         OrderAttack(new Vector2(getRandomCreepX(), getRandomCreepY()), creepList[Trunk.Inst.GetNextInt(creepArrSize)]);
                         break;
                     case CreepDifficulties.NORMAL:

@@ -1454,7 +1454,7 @@ namespace TowerVersus
             FlashTimerSetup(); 
 
 
-            if (GameMode == GameMode.REGULAR)
+            if (GameMode == GameMode.Normal)
                 Camera.ActivateEndGameCamera(2000f);
             DeathToCreeps();
             GameEndingState = true;

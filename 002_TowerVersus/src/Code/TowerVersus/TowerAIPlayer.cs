@@ -44,7 +44,7 @@ namespace TowerVersus
             playerDifficulty = difficulty;
             playerStateQueue = new Queue<TowerPlayerState>();
 
-            if (playerDifficulty == TowerDifficulties.EASY)
+            if (playerDifficulty == TowerDifficulties.PRACTICE)
             {
                 OrderBuild(new Vector2(0.17f, 0.17f), towerList[0]);
                 OrderBuild(new Vector2(0.17f, -0.17f), towerList[0]);
@@ -75,7 +75,7 @@ namespace TowerVersus
             }
             else
             {
-                if (playerDifficulty == TowerDifficulties.EASY)
+                if (playerDifficulty == TowerDifficulties.PRACTICE)
                 {
                     playerStateQueue.Enqueue(new TowerDumbDecisionState(this, testBody));
                 }

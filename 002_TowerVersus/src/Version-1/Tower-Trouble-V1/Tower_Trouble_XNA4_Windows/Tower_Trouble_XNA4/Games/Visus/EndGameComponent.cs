@@ -55,7 +55,7 @@ namespace TowerVersus
 
             playerTemplate = mgc.Template;
             gameLength = (float)mgc.CurGameTime.TotalGameTime.TotalSeconds - mgc.GameStartTime;
-            if ((gameLength > 60f*5f)&&(mgc.GameMode==GameMode.EliminationMode))
+            if ((gameLength > 60f*5f)&&(mgc.GameMode==GameMode.Normal))
             {
                 gameLength = 60f * 5f;
             }
