@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using SkinnedModel;
 
@@ -302,7 +303,7 @@ namespace PlaceholderContent
         static string RelativeTo(string asset, string target)
         {
             int depth = asset.Split('/').Length - 1;
-            return string.Concat(System.Linq.Enumerable.Repeat("../", depth)) + target;
+            return string.Concat(Enumerable.Repeat("../", depth)) + target;
         }
 
         static void WriteEffect(Xnb xnb, bool skinned, string skin, Vector3 colour, out int number)
