@@ -278,7 +278,7 @@ namespace TowerVersus
             }
 
             flashColor = Color.Lerp(Color.Red, Color.White, flera);
-            _flashColorAlpha = new Color(flashColor.R, flashColor.G, flashColor.B, 0);
+            _flashColorAlpha = new Color(flashColor.R, flashColor.G, flashColor.B, (byte)0);
         }
 
         public override void Initialize()

@@ -237,7 +237,7 @@ namespace TowerVersus
                     MainGameComponent main_game_component = new MainGameComponent((Shun)Game, playerTemplate, mode);
                     Trunk.Inst.MGC = main_game_component;
 
-                    Game.Components.Add(new ComponentTransition(Game, this, main_game_component, .6f, .6f, false, true));
+                    Game.Components.Add(new ComponentTransition(Game, this, main_game_component, .6f, .6f, false, true, false));
                 }
                 else if (teamSelect)
                 {
