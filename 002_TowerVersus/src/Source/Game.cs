@@ -454,7 +454,7 @@ namespace TowerVersus {
         /// </summary>
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime) {
-            lock (Trunk.Inst.GraphicsLock) {
+            using (Trunk.Inst.LockGraphics()) {
 
                 GraphicsDevice.Clear(Color.Black);
 

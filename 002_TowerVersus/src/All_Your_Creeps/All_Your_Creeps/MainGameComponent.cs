@@ -1576,7 +1576,7 @@ namespace TowerVersus
             if (_LoadingThread != null && _LoadingThread.IsAlive)
             {
                 while(_LoadingThread.IsAlive)
-                    Thread.Sleep(500);
+                    Trunk.Inst.WaitGraphics(500);
             }
 
             for (int i = Enemies.Count - 1; i >= 0; i--)

@@ -49,7 +49,7 @@ namespace TowerVersus
             readyRect = Trunk.GetExactRectangleSquare(.52f, .7f, 0.38f, .1f);
             while (Trunk.Inst.LoadPercent < 6)
             {
-                Thread.Sleep(100);
+                Trunk.Inst.WaitGraphics(100);
             }
             logo = drawTower ? Trunk.Inst.G.towerHammer : Trunk.Inst.G.creepStar;
             logoRect = new Rectangle[4];

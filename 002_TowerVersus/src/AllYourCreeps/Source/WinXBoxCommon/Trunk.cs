@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -299,6 +300,48 @@ namespace TowerVersus
 
         public static ThreatTable[] creepActiveThreats = new ThreatTable[] {
             threatCreepThreatZero, threatCreepThreatOne, threatCreepThreatTwo, threatCreepThreatThree };
+
+        #region Graphics lock on MonoGame
+
+        //MonoGame runs the graphics calls of other threads on the UI thread, between frames (its internal
+        //Threading.Run). A loader thread holding GraphicsLock waits there, so the UI thread runs those
+        //calls itself while it waits for the lock or for a loader.
+        private static readonly Type monoGameThreading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
+
+        public void WaitGraphics(int milliseconds)
+        {
+            if ((bool)monoGameThreading.GetMethod("IsOnUIThread").Invoke(null, null))
+            {
+                monoGameThreading.GetMethod("Run", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            }
+            Thread.Sleep(milliseconds);
+        }
+
+        public IDisposable LockGraphics()
+        {
+            while (!Monitor.TryEnter(GraphicsLock, 1))
+            {
+                WaitGraphics(0);
+            }
+            return new GraphicsLockHolder(GraphicsLock);
+        }
+
+        private class GraphicsLockHolder : IDisposable
+        {
+            private readonly object held;
+
+            public GraphicsLockHolder(object toHold)
+            {
+                held = toHold;
+            }
+
+            public void Dispose()
+            {
+                Monitor.Exit(held);
+            }
+        }
+
+        #endregion
 
         public void Dispose()
         {

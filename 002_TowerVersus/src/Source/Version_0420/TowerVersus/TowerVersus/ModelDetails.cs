@@ -41,7 +41,7 @@ namespace TowerVersus
                 {
                     for (int j = 0; j < SkinEffect[i].Count; j++)
                     {
-                        lock (Trunk.Inst.GraphicsLock)
+                        using (Trunk.Inst.LockGraphics())
                         {
                             SkinEffect[i][j].Texture = Trunk.Inst.Content.Load<Texture2D>(altSkin);
                         }
@@ -52,7 +52,7 @@ namespace TowerVersus
 
         public ModelDetails(string modelSource, string normTexSource, float finalSize, string takeName, bool useZForWidth, bool useSpec, float specPower, float rX, float rY, float rZ)
         {
-            lock (Trunk.Inst.GraphicsLock)
+            using (Trunk.Inst.LockGraphics())
             {
                 Model = Trunk.Inst.Content.Load<Model>(modelSource);
             }
@@ -72,7 +72,7 @@ namespace TowerVersus
                     SkinEffect[i].Add(SetEffectParameters(Model.Meshes[i].MeshParts[j].Effect, useSpec, specPower, true));
                     if (!normTexSource.Equals(""))
                     {
-                        lock (Trunk.Inst.GraphicsLock)
+                        using (Trunk.Inst.LockGraphics())
                         {
                             SkinEffect[i][j].NormTexture = Trunk.Inst.Content.Load<Texture2D>(normTexSource);
                         }
