@@ -124,7 +124,7 @@ namespace TowerVersus
             if (arrayPos.X > unsafeZone && arrayPos.X < Trunk.Inst.Width - unsafeZone
                 && arrayPos.Y > unsafeZone && arrayPos.Y < Trunk.Inst.Height - unsafeZone)
             {
-                Trunk.Inst.G.AlphaMapUpdate.GetData<Color>(0, GetArrayIndex(destination), curPixel, 0, 1);
+                Trunk.Inst.OnGraphicsThread(() => Trunk.Inst.G.AlphaMapUpdate.GetData<Color>(0, GetArrayIndex(destination), curPixel, 0, 1));
                 if (curPixel[0].R < 0.7)
                 {
                     canPlace = false;

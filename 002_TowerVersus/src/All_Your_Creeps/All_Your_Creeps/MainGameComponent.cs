@@ -1336,7 +1336,8 @@ namespace TowerVersus
         }
         public void GlobalSync()
         {
-            updateFrameEnd.WaitOne();
+            while (!updateFrameEnd.WaitOne(1))
+                Trunk.Inst.WaitGraphics(0);
             drawFrameEnd.WaitOne();
         }
 

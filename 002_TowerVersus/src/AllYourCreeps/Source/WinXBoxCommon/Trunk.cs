@@ -317,6 +317,13 @@ namespace TowerVersus
             Thread.Sleep(milliseconds);
         }
 
+        //Runs a graphics call that MonoGame allows on the UI thread only (such as GetData) from another thread
+        public void OnGraphicsThread(Action action)
+        {
+            monoGameThreading.GetMethod("BlockOnUIThread", BindingFlags.Static | BindingFlags.NonPublic, null, new Type[] { typeof(Action) }, null)
+                .Invoke(null, new object[] { action });
+        }
+
         public IDisposable LockGraphics()
         {
             while (!Monitor.TryEnter(GraphicsLock, 1))
