@@ -17,7 +17,7 @@ namespace TowerVersus
         public static float basicSize = 0.15f;
 
         private const float launchSeconds = 5f * 60f;
-        private const float startHealth = 400f;
+        private const float startHealth = 100f;
         //Seconds without damage before repairs start, and the share of health repaired per second
         private const float repairDelay = 5f;
         private const float repairRate = 0.02f;

@@ -19,7 +19,7 @@ namespace TowerVersus
     {
         public static float basicSize = 0.04f;
         public static float basicHeight = 0.08f;
-        public static float basicAttack = 0.1f;
+        public static float basicAttack = 0.25f;
 
         //How many fences a new wall tower raises at most
         private const int fenceCount = 2;

@@ -7,31 +7,25 @@ namespace TowerVersus
 {
     /// <summary>
     /// The repel tower's speaker blast: a ring that spreads from the tower to the end of its range
-    /// and pushes every creep it reaches away from the tower, hurting it by the tower's attack.
+    /// and pushes every creep it reaches away from the tower.
     /// </summary>
     public class Propaganda
     {
         private const float waveTime = 0.5f;
         private const float pushForce = 8f;
 
-        private readonly Tower source;
         private readonly Vector2 center;
         private readonly float range;
-        private readonly float damage;
         private readonly List<Enemy> reached;
-        private readonly List<Enemy> newlyReached;
         private float time;
         private float radius;
         private DrawInstruction toDraw;
 
         public Propaganda(Tower src)
         {
-            source = src;
             center = src.Position;
             range = src.Template.Range;
-            damage = src.Template.AttackPower * Tower.basicAttack;
             reached = new List<Enemy>(20);
-            newlyReached = new List<Enemy>(20);
 
             toDraw = new DrawInstruction(0, DrawType.Propaganda, center, 0f, Color.White);
             toDraw.drawPosition = new Vector3(center.X, 0.01f, center.Y);
@@ -46,14 +40,6 @@ namespace TowerVersus
 
             AABB box = new AABB(center, 2f * radius + 4f * Enemy.basicSize, 2f * radius + 4f * Enemy.basicSize);
             Trunk.Inst.MGC.EnemyQuadTree.QueryAABB(Reach, ref box);
-            //pushed outside the query: a creep that dies leaves the tree
-            foreach (Enemy e in newlyReached)
-            {
-                Vector2 away = e.Position - center;
-                e.Push((away == Vector2.Zero ? Vector2.UnitX : Vector2.Normalize(away)) * pushForce);
-                e.TakeDamage(damage, source);
-            }
-            newlyReached.Clear();
 
             toDraw.scale = radius;
             Trunk.Inst.MGC.drawEngine.AddChangeInstruction(toDraw);
@@ -71,7 +57,8 @@ namespace TowerVersus
                 && Vector2.Distance(e.Position, center) <= radius + Enemy.basicSize * e.Template.Radius)
             {
                 reached.Add(e);
-                newlyReached.Add(e);
+                Vector2 away = e.Position - center;
+                e.Push((away == Vector2.Zero ? Vector2.UnitX : Vector2.Normalize(away)) * pushForce);
             }
             return true;
         }
