@@ -99,6 +99,7 @@ namespace TowerVersus
 
             if (template.AttackBehavior == TowerAttackBehavior.Wall)
             {
+                //it joins the targeting there, between the fences that fall and those that rise
                 BuildFences();
             }
             else
