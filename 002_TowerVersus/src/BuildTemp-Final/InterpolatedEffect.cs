@@ -40,7 +40,7 @@ namespace TowerVersus
 		/// Sets up the directional lights to shine in the way needed
 		/// for per-object lighting
 		/// </summary>
-		public static void SetLightingAngles(IEffectNormal e,
+		public static void SetLightingAngles(this IEffectNormal e,
 											DirectionalLight d0,
 											DirectionalLight d1,
 											DirectionalLight d2,
