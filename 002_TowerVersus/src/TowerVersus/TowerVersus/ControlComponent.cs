@@ -419,7 +419,7 @@ namespace TowerVersus
                 EffectHelpers.DrawModel(Trunk.Inst.MGC.AnimationCollection.models[di.miscData], 0, di.drawPosition, 1.0f,
                         new Vector3(0.3f, 0.3f, 0.3f), true);
             }
-            else if (di.objectType == TowerVersus.DrawThread.DrawType.Base)
+            else if (di.objectType == TowerVersus.DrawThread.DrawType.MainTower)
             {
                 EffectHelpers.DrawModel(TowerBase.LaunchPad, 0, di.rootPosition, 1.0f,
                     new Vector3(0.3f, 0.3f, 0.3f), true);
