@@ -35,6 +35,7 @@ namespace TowerVersus
         private RocketFireEmitter missileFire;
         public RocketFireEmitter MissileFire { get { return missileFire; } set { missileFire = value; } }
         private Tower towerSrc;
+        private DrawInstruction toDraw;
 
 
         public Body PhysBody { get; set; }
@@ -88,6 +89,14 @@ namespace TowerVersus
             PhysBody.ResetDynamics();
             PhysBody.LinearVelocity = vel;
             PhysBody.Position = start;
+
+            toDraw = new DrawInstruction(toDraw.index, DrawType.Bullet, start, 0f, Color.White);
+            toDraw.drawPosition = new Vector3(start.X, 0.035f, start.Y);
+            toDraw.scale = Trunk.Inst.G.Draw2D ? TrueSize * sizeMod : sizeMod;
+            if (toDraw.index > 0)
+                Trunk.Inst.MGC.drawEngine.AddChangeInstruction(toDraw);
+            else
+                toDraw.index = Trunk.Inst.MGC.drawEngine.AddInstruction(toDraw);
         }
 
         public static void LoadBulletModel()
@@ -231,6 +240,8 @@ namespace TowerVersus
                 }
 
                 Trunk.Inst.MGC.Bullets.Remove(this);
+                Trunk.Inst.MGC.drawEngine.RemoveInstruction(toDraw.index);
+                toDraw.index = 0;
                 inWorld = false;
                 dying = true;
 
@@ -277,6 +288,9 @@ namespace TowerVersus
                     dying = true;
                     Destroy();
                 }
+                toDraw.position = PhysBody.Position;
+                toDraw.drawPosition = new Vector3(toDraw.position.X, toDraw.drawPosition.Y, toDraw.position.Y);
+                Trunk.Inst.MGC.drawEngine.AddChangeInstruction(toDraw);
             }
             else
             {
