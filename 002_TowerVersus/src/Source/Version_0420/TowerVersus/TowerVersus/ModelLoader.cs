@@ -5,61 +5,60 @@ namespace TowerVersus
     /// <summary>
     /// Builds the ModelDetails every unit is drawn with: its model, skin, normal map, size, take and
     /// orientation. Trunk.LoadContent loads these assets ahead, so most loads here are quick.
-    /// Creeps are sized on Enemy.basicSize and towers on Tower.basicSize, and stand on the ground;
-    /// models face Forward, as the draw list turns them by their facing angle.
+    /// Creeps are sized on Enemy.basicSize (their length across it, nose to tail, as the berets of
+    /// crepes mode sit on their heads) and towers on Tower.basicSize; models face Forward, as the draw
+    /// list turns them by their facing angle.
     /// </summary>
     public static class ModelLoader
     {
         #region Creeps
 
-        //The pig's takes that don't face Forward are turned half round
-        private const float PigTurn = MathHelper.Pi;
-
         public static ModelDetails LoadPigGruntModel(string takeName)
         {
-            return LoadPig(takeName, Enemy.basicSize, PigTurn);
+            return LoadPig(takeName, Enemy.basicSize);
         }
 
+        /// <summary>
+        /// For the idle and death takes. The pig's takes all face Forward, so they load as the run does.
+        /// </summary>
         public static ModelDetails LoadPigGruntModelNoRot(string takeName)
         {
-            return LoadPig(takeName, Enemy.basicSize, 0f);
+            return LoadPig(takeName, Enemy.basicSize);
         }
 
         //The boar is the grunt half as big again
         public static ModelDetails LoadPigHeavyModel(string takeName)
         {
-            return LoadPig(takeName, Enemy.basicSize * 1.5f, PigTurn);
+            return LoadPig(takeName, Enemy.basicSize * 1.5f);
         }
 
         public static ModelDetails LoadPigHeavyModelNoRot(string takeName)
         {
-            return LoadPig(takeName, Enemy.basicSize * 1.5f, 0f);
+            return LoadPig(takeName, Enemy.basicSize * 1.5f);
         }
 
         public static ModelDetails LoadAirPigModel(string takeName)
         {
             ModelDetails md = new ModelDetails("Models/Creeps/AirPig", "Models/Creeps/AirPigTex", "Models/Creeps/AirPigNormal",
-                Enemy.basicSize, takeName, false, true, 20f, 0f, PigTurn, 0f);
+                Enemy.basicSize, takeName, true, true, 20f);
             md.SetGroundLevel();
             return md;
         }
 
         /// <summary>
-        /// The spy runs along its model's X axis (Enemy turns it a quarter round), so it is
-        /// measured across Z and centred along X. It digs, so it isn't lifted to the ground.
+        /// Enemy turns the spy a quarter round more than its facing; the model is turned a quarter
+        /// back so it runs head first. It digs, so it isn't lifted to the ground.
         /// </summary>
         public static ModelDetails LoadVarkModel(string takeName)
         {
-            ModelDetails md = new ModelDetails("Models/Creeps/Vark", "Models/Creeps/VarkNormal",
-                Enemy.basicSize, takeName, true, true, 20f);
-            md.CenterAlongXAxis();
-            return md;
+            return new ModelDetails("Models/Creeps/Vark", "Models/Creeps/VarkNormal",
+                Enemy.basicSize, takeName, true, true, 20f, 0f, MathHelper.PiOver2, 0f);
         }
 
-        private static ModelDetails LoadPig(string takeName, float size, float turn)
+        private static ModelDetails LoadPig(string takeName, float size)
         {
             ModelDetails md = new ModelDetails("Models/Creeps/PigGrunt", "Models/Creeps/PigGruntTex", "Models/Creeps/PigGruntNormal",
-                size, takeName, false, true, 20f, 0f, turn, 0f);
+                size, takeName, true, true, 20f);
             md.SetGroundLevel();
             return md;
         }
