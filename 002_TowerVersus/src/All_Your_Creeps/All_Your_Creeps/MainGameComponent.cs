@@ -1336,7 +1336,8 @@ namespace TowerVersus
         }
         public void GlobalSync()
         {
-            updateFrameEnd.WaitOne();
+            while (!updateFrameEnd.WaitOne(1))
+                Trunk.Inst.WaitGraphics(0);
             drawFrameEnd.WaitOne();
         }
 
@@ -1576,7 +1577,7 @@ namespace TowerVersus
             if (_LoadingThread != null && _LoadingThread.IsAlive)
             {
                 while(_LoadingThread.IsAlive)
-                    Thread.Sleep(500);
+                    Trunk.Inst.WaitGraphics(500);
             }
 
             for (int i = Enemies.Count - 1; i >= 0; i--)
