@@ -14,23 +14,14 @@ using Xunit;
 namespace TowerVersus.Tests
 {
     /// <summary>
-    /// A window and its GraphicsDevice for tests that load content (from Content/ beside the tests, which
-    /// the build fills with the placeholder content). MonoGame does its GL work on the thread that
+    /// The game (Shun), its window and GraphicsDevice, for tests that load content (from Content/ beside the
+    /// tests, which the build fills with the placeholder content) or play a match. MonoGame does its GL work on the thread that
     /// started it, so every call runs on one thread of the host's own, and there is one host: test
     /// classes that need it join the collection GraphicsHost.Collection.
     /// </summary>
     public sealed class GraphicsHost : IDisposable
     {
         public const string Collection = "Graphics";
-
-        private class HostGame : Game
-        {
-            public HostGame()
-            {
-                new GraphicsDeviceManager(this);
-                Content.RootDirectory = "Content";
-            }
-        }
 
         private readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
         private Game game;
@@ -48,8 +39,13 @@ namespace TowerVersus.Tests
             thread.Start();
             Run(() =>
             {
-                game = new HostGame();
+                //The game itself: MonoGame keeps one game to a process, and matches need Shun
+                game = new Shun();
                 game.RunOneFrame();
+                while (Trunk.Inst.LoadPercent < 50)
+                {
+                    Trunk.Inst.WaitGraphics(10);
+                }
                 return 0;
             });
         }
@@ -102,7 +98,8 @@ namespace TowerVersus.Tests
         }
     }
 
-    [CollectionDefinition(GraphicsHost.Collection)]
+    //Not beside the timer tests: they clear the one TimerManager that matches run on
+    [CollectionDefinition(GraphicsHost.Collection, DisableParallelization = true)]
     public class GraphicsCollection : ICollectionFixture<GraphicsHost>
     {
     }
