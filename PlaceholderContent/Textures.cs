@@ -63,8 +63,8 @@ namespace PlaceholderContent
             new Tex("Laser", 64, 8, Shape.Solid, 255, 60, 60),
             new Tex("LaserLight", 64, 32, Shape.Glow, 255, 80, 80),
             new Tex("Lux", 64, 64, Shape.Disc, 255, 240, 200),
-            new Tex("launch_control", 256, 128, Shape.Solid, 50, 60, 55),
-            new Tex("launch_control_lit", 256, 128, Shape.Solid, 90, 200, 110),
+            new Tex("launch_control", 256, 128, Shape.Solid, 50, 60, 55, 64),
+            new Tex("launch_control_lit", 256, 128, Shape.Solid, 90, 200, 110, 64),
 
             // Particle systems (MovingParticleSystem.LoadLook): white, tinted by the particles' colours
             new Tex("Particles/Smoke", 64, 64, Shape.Glow, 255, 255, 255),
