@@ -83,7 +83,6 @@ namespace TowerVersus
             flashTimer.Loop = true;
             flashTimer.MillisecondsUntilExpire = 1200;
             flashTimer.UpdateEvent += flashTimer_UpdateEvent;
-            flashTimer.Start();
 
             MenuTimer = new Timer();
 
@@ -261,6 +260,8 @@ namespace TowerVersus
             Vector2 s = new Vector2(Trunk.Inst.G.button.Width, Trunk.Inst.G.button.Height);
             s *= Trunk.GetTrueSize(0.45f, s.X);
             buttonPlacement = new Rectangle((int)(0.40f * Trunk.Inst.Width), (int)(0.65f * Trunk.Inst.Height), (int)s.X, (int)s.Y);
+            //started once the menu is on screen: leaving a match from the pause menu destroys the timers made before
+            flashTimer.Start();
             base.LoadContent();
         }
 
