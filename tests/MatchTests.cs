@@ -291,6 +291,11 @@ namespace TowerVersus.Tests
                 Play(mgc, 1f, 0.1f, false);
                 Assert.True(rocket.LaunchFire.Position.Y > 0.1f, "the rocket lifts off");
 
+                // The end screen's battle length: minutes and seconds, two digits each
+                EndGameComponent end = new EndGameComponent(Trunk.Inst.G, mgc, false);
+                Assert.Equal("05:00", end.GetDisplayText(300));
+                Assert.Equal("00:07", end.GetDisplayText(7));
+
                 mgc = StartMatch(GameMode.Endless);
                 rocket = mgc.MainTowers[0];
                 Play(mgc, 400f, 2f, false);

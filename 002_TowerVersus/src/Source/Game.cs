@@ -369,7 +369,7 @@ namespace TowerVersus {
             newfangled.Start();
 
             if (TestGame || AIWar)
-                LoadMainGame(null, null, GameMode.Normal);
+                LoadMainGame(null, null, TestGameMode);
             else
                 LoadMainMenu();
         }
