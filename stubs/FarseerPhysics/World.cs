@@ -1,6 +1,6 @@
 // Stand-in for Farseer Physics 3 (not served by any registry), written from the game's calls: the World.
 // Each Step moves the bodies by their forces and velocities, lets the controllers cap them, then tests
-// every pair of fixtures (a plain pair loop; a match has a few hundred bodies). Pairs filter as Farseer
+// every pair of fixtures (a plain pair loop; a match has a few hundred bodies). Pairs filter as ShouldCollide
 // filters them, and a contact needs at least one dynamic body. A new touch raises OnCollision on both
 // fixtures; if a handler answers false there is no contact: the bodies pass through each other and the
 // handlers hear of it again next step while they overlap. Otherwise the dynamic bodies are pushed apart.
