@@ -369,7 +369,7 @@ namespace TowerVersus {
             newfangled.Start();
 
             if (TestGame || AIWar)
-                LoadMainGame(null, null, TestGameMode);
+                LoadMainGame(null, null, GameMode.Normal);
             else
                 LoadMainMenu();
         }
