@@ -307,8 +307,8 @@ namespace TowerVersus {
             List<VertexPositionColorTexture> vl = new List<VertexPositionColorTexture>(4);
             float aspect = (float)Trunk.Inst.Height / (float)Trunk.Inst.Width;
 
-            int numPointsX = Trunk.Inst.Width / 2; // Enough(?) to fill the widescreen
-            int numPointsY = Trunk.Inst.Height / 2;
+            int numPointsX = Trunk.Inst.Width / 40; // Enough(?) to fill the widescreen
+            int numPointsY = Trunk.Inst.Height / 40;
             float sizeX = 2.0f / numPointsX;
             float sizeY = 2.0f * aspect / numPointsY;
             for ( int i = 0; i < numPointsX; ++i ) {
