@@ -730,8 +730,8 @@ namespace TowerVersus
                         Players.Add(new HumanTowerPlayer(PlayerIndex.One, G.TowerTypes, 1));
                         //generate new template
                         _template = new Dictionary<PlayerIndex, bool>();
-                        _template.Add(PlayerIndex.One, true);
-                        _template.Add(PlayerIndex.Two, false);
+                        _template.Add(PlayerIndex.One, false);
+                        _template.Add(PlayerIndex.Two, true);
                     }
                 }
                 else
