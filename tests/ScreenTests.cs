@@ -132,5 +132,178 @@ namespace TowerVersus.Tests
                 return 0;
             });
         }
+
+        // A match started from the menu as the game starts one: its loading screen, then Start. The
+        // game's own updates run it, as /THREADDISABLE does, and player one is its tower player
+        static MainGameComponent StartMatch()
+        {
+            Trunk.Inst.G.Human = true;
+            Trunk.Inst.G.DisableInput = false;
+            Trunk.Inst.G.FirstRun = false;
+            Trunk.Inst.disableThreadDraw = true;
+            Trunk.Inst.G.LoadMainGame(null, OpenMenu(), GameMode.Normal);
+            return StartLoadedMatch();
+        }
+
+        // Start on the loading screen once the match is loaded
+        static MainGameComponent StartLoadedMatch()
+        {
+            while (!Trunk.Inst.GameReadyStatus)
+            {
+                Trunk.Inst.WaitGraphics(10);
+            }
+            Frames(1f);
+            Press(Keys.Enter);
+            Frames(2.5f);
+            Assert.True(Trunk.Inst.MGC.Enabled, "the match runs");
+            return Trunk.Inst.MGC;
+        }
+
+        // A frame of the match drawn: the draw is where it pauses and ends
+        static void Draw(MainGameComponent mgc)
+        {
+            mgc.Draw(new GameTime(clock, TimeSpan.FromSeconds(0.05f)));
+        }
+
+        [Fact]
+        public void PauseHoldsTheMatchShowsTheControlsAndConfirmsLeaving()
+        {
+            host.Run(() =>
+            {
+                try
+                {
+                    MainGameComponent mgc = StartMatch();
+                    MainTower rocket = mgc.MainTowers[0];
+                    Player creeps = mgc.Players.Find(p => p is CreepPlayer);
+                    float trickle = creeps.MoneyTrickle;
+
+                    // Start pauses
+                    Press(Keys.Enter);
+                    Draw(mgc);
+                    Frames(0.5f);
+                    PauseComponent pause = Screen<PauseComponent>();
+                    Assert.NotNull(pause);
+                    float left = rocket.GetRemainingTime();
+
+                    // CONTROLS, and back
+                    Press(Keys.Down);
+                    Press(Keys.Down);
+                    Press(Keys.Space);
+                    Assert.NotNull(Screen<ControlComponent>());
+                    Assert.False(pause.Enabled);
+                    Frames(1f);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.Null(Screen<ControlComponent>());
+                    Assert.True(pause.Enabled);
+
+                    // TEAM SELECT asks first, and NO stays paused
+                    Press(Keys.Up);
+                    Press(Keys.Space);
+                    Assert.NotNull(Screen<ConfirmComponent>());
+                    Assert.False(pause.Enabled);
+                    Press(Keys.Down);
+                    Press(Keys.Space);
+                    Assert.Null(Screen<ConfirmComponent>());
+                    Assert.True(pause.Enabled);
+                    Frames(20f);
+                    Assert.Null(Screen<TeamSelectComponent>());
+                    Assert.Equal(left, rocket.GetRemainingTime());
+                    Assert.Equal(trickle, creeps.MoneyTrickle);
+
+                    // RESUME: the countdown and the creeps' money timer run again
+                    Press(Keys.Up);
+                    Press(Keys.Space);
+                    Assert.Null(Screen<PauseComponent>());
+                    Frames(20f);
+                    Assert.True(rocket.GetRemainingTime() < left - 1900f, "the countdown runs (in hundredths)");
+                    Assert.True(creeps.MoneyTrickle > trickle, "the money timer ran out");
+
+                    // TEAM SELECT, confirmed
+                    Press(Keys.Enter);
+                    Draw(mgc);
+                    Frames(0.5f);
+                    Press(Keys.Down);
+                    Press(Keys.Space);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.NotNull(Screen<TeamSelectComponent>());
+                    Assert.DoesNotContain(mgc, Trunk.Inst.G.Components);
+
+                    // QUIT, confirmed
+                    mgc = StartMatch();
+                    Press(Keys.Enter);
+                    Draw(mgc);
+                    Frames(0.5f);
+                    Press(Keys.Up);
+                    Press(Keys.Space);
+                    Assert.NotNull(Screen<ConfirmComponent>());
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.NotNull(Screen<MainMenuGameComponent>());
+                    Assert.DoesNotContain(mgc, Trunk.Inst.G.Components);
+                }
+                finally
+                {
+                    Trunk.Inst.disableThreadDraw = false;
+                }
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void EndScreenLeadsToARematchTheTeamSelectOrTheMainMenu()
+        {
+            host.Run(() =>
+            {
+                // The rocket falls: the creeps win, and the end screen follows
+                Func<MainGameComponent, EndGameComponent> lose = mgc =>
+                {
+                    mgc.MainTowers[0].TakeDamage(mgc.MainTowers[0].Health + 1f, null);
+                    Draw(mgc);
+                    Frames(5f);
+                    return Screen<EndGameComponent>();
+                };
+                try
+                {
+                    MainGameComponent first = StartMatch();
+                    Assert.NotNull(lose(first));
+
+                    // REMATCH: a new match of the same players loads, player one still on the towers
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.Null(Screen<EndGameComponent>());
+                    Assert.DoesNotContain(first, Trunk.Inst.G.Components);
+                    Assert.NotNull(Screen<LoadMainGameComponent>());
+                    MainGameComponent second = StartLoadedMatch();
+                    Assert.NotSame(first, second);
+                    Assert.IsType<HumanTowerPlayer>(second.Players.Find(p => p.PlayerIndex == PlayerIndex.One));
+
+                    // TEAM SELECT, its players on their sides
+                    Assert.NotNull(lose(second));
+                    Press(Keys.Down);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    TeamSelectComponent teams = Screen<TeamSelectComponent>();
+                    Assert.False(((TeamSelectPlayer)teams.Players.Single()).creepTeam);
+                    Assert.DoesNotContain(second, Trunk.Inst.G.Components);
+
+                    // MAIN MENU
+                    MainGameComponent third = StartMatch();
+                    Assert.NotNull(lose(third));
+                    Press(Keys.Up);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.NotNull(Screen<MainMenuGameComponent>());
+                    Assert.Null(Screen<EndGameComponent>());
+                    Assert.DoesNotContain(third, Trunk.Inst.G.Components);
+                }
+                finally
+                {
+                    Trunk.Inst.disableThreadDraw = false;
+                }
+                return 0;
+            });
+        }
     }
 }
