@@ -74,6 +74,44 @@ namespace TowerVersus.Tests
             return menu;
         }
 
+        // The match's loader run to its end, as the loading screen waits for it
+        static void WaitForLoad()
+        {
+            while (!Trunk.Inst.GameReadyStatus)
+            {
+                Trunk.Inst.WaitGraphics(10);
+            }
+        }
+
+        // A match started from the menu as the game starts one: its loading screen, then Start. The
+        // game's own updates run it, as /THREADDISABLE does, and player one is its tower player
+        static MainGameComponent StartMatch()
+        {
+            Trunk.Inst.G.Human = true;
+            Trunk.Inst.G.DisableInput = false;
+            Trunk.Inst.G.FirstRun = false;
+            Trunk.Inst.disableThreadDraw = true;
+            Trunk.Inst.G.LoadMainGame(null, OpenMenu(), GameMode.Normal);
+            return StartLoadedMatch();
+        }
+
+        // Start on the loading screen once the match is loaded
+        static MainGameComponent StartLoadedMatch()
+        {
+            WaitForLoad();
+            Frames(1f);
+            Press(Keys.Enter);
+            Frames(2.5f);
+            Assert.True(Trunk.Inst.MGC.Enabled, "the match runs");
+            return Trunk.Inst.MGC;
+        }
+
+        // A frame of the match drawn: the draw is where it pauses and ends
+        static void Draw(MainGameComponent mgc)
+        {
+            mgc.Draw(new GameTime(clock, TimeSpan.FromSeconds(0.05f)));
+        }
+
         [Fact]
         public void EndlessStaysLockedInTheTrialAndOpensItsTeamSelectOnceBought()
         {
@@ -133,36 +171,176 @@ namespace TowerVersus.Tests
             });
         }
 
-        // A match started from the menu as the game starts one: its loading screen, then Start. The
-        // game's own updates run it, as /THREADDISABLE does, and player one is its tower player
-        static MainGameComponent StartMatch()
+        [Fact]
+        public void TeamSelectCancelsToTheMenuWithNobodyJoinedAndStartsALockedSideAgainstTheAI()
         {
-            Trunk.Inst.G.Human = true;
-            Trunk.Inst.G.DisableInput = false;
-            Trunk.Inst.G.FirstRun = false;
-            Trunk.Inst.disableThreadDraw = true;
-            Trunk.Inst.G.LoadMainGame(null, OpenMenu(), GameMode.Normal);
-            return StartLoadedMatch();
-        }
-
-        // Start on the loading screen once the match is loaded
-        static MainGameComponent StartLoadedMatch()
-        {
-            while (!Trunk.Inst.GameReadyStatus)
+            host.Run(() =>
             {
-                Trunk.Inst.WaitGraphics(10);
-            }
-            Frames(1f);
-            Press(Keys.Enter);
-            Frames(2.5f);
-            Assert.True(Trunk.Inst.MGC.Enabled, "the match runs");
-            return Trunk.Inst.MGC;
+                OpenMenu();
+                Press(Keys.Space);
+                Frames(1f);
+                TeamSelectComponent select = Screen<TeamSelectComponent>();
+                TeamSelectPlayer one = (TeamSelectPlayer)select.Players.Single(p => p.PlayerIndex == PlayerIndex.One);
+
+                // B takes a joined player out; with nobody joined it goes back to the menu
+                Press(Keys.Space);
+                Assert.True(one.joined);
+                Press(Keys.Escape);
+                Assert.False(one.joined);
+                Frames(1f);
+                Assert.Same(select, Screen<TeamSelectComponent>());
+                Press(Keys.Escape);
+                Frames(1f);
+                Assert.Null(Screen<TeamSelectComponent>());
+                Assert.NotNull(Screen<MainMenuGameComponent>());
+
+                Press(Keys.Enter);
+                Frames(1f);
+                Press(Keys.Space);
+                Frames(1f);
+                select = Screen<TeamSelectComponent>();
+                one = (TeamSelectPlayer)select.Players.Single(p => p.PlayerIndex == PlayerIndex.One);
+                Press(Keys.Space);
+                Press(Keys.Right);
+                Assert.True(one.creepTeam);
+                Press(Keys.Left);
+                Assert.False(one.creepTeam);
+                Press(Keys.Enter);
+                Assert.False(select.loadingGame, "Start waits for the lock");
+                Press(Keys.Space);
+                Press(Keys.Enter);
+                Assert.True(select.loadingGame);
+
+                // Player one on the towers (false: not the creeps), the AI on the creeps
+                MainGameComponent match = Trunk.Inst.MGC;
+                Assert.Equal(new Dictionary<PlayerIndex, bool> { { PlayerIndex.One, false } }, match.Template);
+                Assert.Collection(match.Players,
+                    p =>
+                    {
+                        Assert.IsType<HumanTowerPlayer>(p);
+                        Assert.Equal(PlayerIndex.One, p.PlayerIndex);
+                    },
+                    p => Assert.IsType<AICreepPlayer>(p));
+                Frames(1f);
+                Assert.Null(Screen<TeamSelectComponent>());
+                Assert.NotNull(Screen<LoadMainGameComponent>());
+                WaitForLoad();
+                return 0;
+            });
         }
 
-        // A frame of the match drawn: the draw is where it pauses and ends
-        static void Draw(MainGameComponent mgc)
+        [Fact]
+        public void TheFirstMatchLoadsIntoTheControlsALaterOneStraightInAndTheLoadingScreenBrowsesTheUnits()
         {
-            mgc.Draw(new GameTime(clock, TimeSpan.FromSeconds(0.05f)));
+            host.Run(() =>
+            {
+                FieldInfo title = typeof(LoadMainGameComponent).GetField("title", BindingFlags.Instance | BindingFlags.NonPublic);
+                List<string> units = Trunk.Inst.G.creepName.Concat(Trunk.Inst.G.towerName).ToList();
+                Dictionary<PlayerIndex, bool> team = new Dictionary<PlayerIndex, bool> { { PlayerIndex.One, false } };
+                // Matches started as team select's Start starts them, player one on the towers
+                Trunk.Inst.G.FirstRun = true;
+                Trunk.Inst.G.LoadMainGame(team, OpenMenu(), GameMode.Normal);
+                MainGameComponent match = Trunk.Inst.MGC;
+                WaitForLoad();
+                Frames(1f);
+                LoadMainGameComponent loading = Screen<LoadMainGameComponent>();
+
+                // Right steps through the creeps, then the towers, round to the first; Left back again
+                int shown = units.IndexOf((string)title.GetValue(loading));
+                Assert.InRange(shown, 0, 7);
+                for (int i = 1; i <= 8; i++)
+                {
+                    Press(Keys.Right);
+                    Assert.Equal(units[(shown + i) % 8], title.GetValue(loading));
+                }
+                for (int i = 1; i <= 8; i++)
+                {
+                    Press(Keys.Left);
+                    Assert.Equal(units[(shown + 8 - i) % 8], title.GetValue(loading));
+                }
+
+                // The first match shows the controls; X turns to the creeps', A goes on to the match
+                Press(Keys.Enter);
+                Assert.IsType<ControlComponent>(Screen<ComponentTransition>()?.dgcOut);
+                Frames(1f);
+                ControlComponent controls = Screen<ControlComponent>();
+                Press(Keys.X);
+                Assert.True(controls.ShowCreepControls);
+                Press(Keys.Space);
+                Assert.Same(match, Screen<ComponentTransition>()?.dgcOut);
+                Frames(1f);
+                Assert.True(match.Enabled);
+                Assert.Null(Screen<ControlComponent>());
+
+                // A later one goes straight in
+                Trunk.Inst.G.LoadMainGame(team, OpenMenu(), GameMode.Normal);
+                match = Trunk.Inst.MGC;
+                WaitForLoad();
+                Frames(1f);
+                Press(Keys.Enter);
+                Assert.Same(match, Screen<ComponentTransition>()?.dgcOut);
+                Frames(1f);
+                Assert.True(match.Enabled);
+
+                // No match left running
+                match.Exit();
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void EndScreenLeadsToARematchTheTeamSelectOrTheMainMenu()
+        {
+            host.Run(() =>
+            {
+                // The rocket falls: the creeps win, and the end screen follows
+                Func<MainGameComponent, EndGameComponent> lose = mgc =>
+                {
+                    mgc.MainTowers[0].TakeDamage(mgc.MainTowers[0].Health + 1f, null);
+                    Draw(mgc);
+                    Frames(5f);
+                    return Screen<EndGameComponent>();
+                };
+                try
+                {
+                    MainGameComponent first = StartMatch();
+                    Assert.NotNull(lose(first));
+
+                    // REMATCH: a new match of the same players loads, player one still on the towers
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.Null(Screen<EndGameComponent>());
+                    Assert.DoesNotContain(first, Trunk.Inst.G.Components);
+                    Assert.NotNull(Screen<LoadMainGameComponent>());
+                    MainGameComponent second = StartLoadedMatch();
+                    Assert.NotSame(first, second);
+                    Assert.IsType<HumanTowerPlayer>(second.Players.Find(p => p.PlayerIndex == PlayerIndex.One));
+
+                    // TEAM SELECT, its players on their sides
+                    Assert.NotNull(lose(second));
+                    Press(Keys.Down);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    TeamSelectComponent teams = Screen<TeamSelectComponent>();
+                    Assert.False(((TeamSelectPlayer)teams.Players.Single()).creepTeam);
+                    Assert.DoesNotContain(second, Trunk.Inst.G.Components);
+
+                    // MAIN MENU
+                    MainGameComponent third = StartMatch();
+                    Assert.NotNull(lose(third));
+                    Press(Keys.Up);
+                    Press(Keys.Space);
+                    Frames(1f);
+                    Assert.NotNull(Screen<MainMenuGameComponent>());
+                    Assert.Null(Screen<EndGameComponent>());
+                    Assert.DoesNotContain(third, Trunk.Inst.G.Components);
+                }
+                finally
+                {
+                    Trunk.Inst.disableThreadDraw = false;
+                }
+                return 0;
+            });
         }
 
         [Fact]
@@ -242,61 +420,6 @@ namespace TowerVersus.Tests
                     Frames(1f);
                     Assert.NotNull(Screen<MainMenuGameComponent>());
                     Assert.DoesNotContain(mgc, Trunk.Inst.G.Components);
-                }
-                finally
-                {
-                    Trunk.Inst.disableThreadDraw = false;
-                }
-                return 0;
-            });
-        }
-
-        [Fact]
-        public void EndScreenLeadsToARematchTheTeamSelectOrTheMainMenu()
-        {
-            host.Run(() =>
-            {
-                // The rocket falls: the creeps win, and the end screen follows
-                Func<MainGameComponent, EndGameComponent> lose = mgc =>
-                {
-                    mgc.MainTowers[0].TakeDamage(mgc.MainTowers[0].Health + 1f, null);
-                    Draw(mgc);
-                    Frames(5f);
-                    return Screen<EndGameComponent>();
-                };
-                try
-                {
-                    MainGameComponent first = StartMatch();
-                    Assert.NotNull(lose(first));
-
-                    // REMATCH: a new match of the same players loads, player one still on the towers
-                    Press(Keys.Space);
-                    Frames(1f);
-                    Assert.Null(Screen<EndGameComponent>());
-                    Assert.DoesNotContain(first, Trunk.Inst.G.Components);
-                    Assert.NotNull(Screen<LoadMainGameComponent>());
-                    MainGameComponent second = StartLoadedMatch();
-                    Assert.NotSame(first, second);
-                    Assert.IsType<HumanTowerPlayer>(second.Players.Find(p => p.PlayerIndex == PlayerIndex.One));
-
-                    // TEAM SELECT, its players on their sides
-                    Assert.NotNull(lose(second));
-                    Press(Keys.Down);
-                    Press(Keys.Space);
-                    Frames(1f);
-                    TeamSelectComponent teams = Screen<TeamSelectComponent>();
-                    Assert.False(((TeamSelectPlayer)teams.Players.Single()).creepTeam);
-                    Assert.DoesNotContain(second, Trunk.Inst.G.Components);
-
-                    // MAIN MENU
-                    MainGameComponent third = StartMatch();
-                    Assert.NotNull(lose(third));
-                    Press(Keys.Up);
-                    Press(Keys.Space);
-                    Frames(1f);
-                    Assert.NotNull(Screen<MainMenuGameComponent>());
-                    Assert.Null(Screen<EndGameComponent>());
-                    Assert.DoesNotContain(third, Trunk.Inst.G.Components);
                 }
                 finally
                 {
