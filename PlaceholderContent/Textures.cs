@@ -8,7 +8,8 @@ namespace PlaceholderContent
     {
         Solid,  // the whole texture in one colour
         Disc,   // a disc touching the edges, transparent outside
-        Glow,   // a disc fading from opaque at the centre to clear at its rim (light and melt masks)
+        Glow,   // a disc fading from opaque at the centre to clear at its rim (light masks)
+        Melt,   // a disc opaque over its inner two thirds, fading to clear at its rim (the melt mask)
         Sweep   // a disc whose grey level runs 0..1 clockwise from the top (the order RenderSwipe reveals it in)
     }
 
@@ -54,7 +55,7 @@ namespace PlaceholderContent
             new Tex("Fence", 64, 16, Shape.Solid, 140, 140, 150),
             new Tex("RepelEffect", 64, 64, Shape.Glow, 120, 180, 255),
             new Tex("PullEffect", 64, 64, Shape.Glow, 200, 120, 255),
-            new Tex("terrainAlphaMap", 64, 64, Shape.Glow, 255, 255, 255),
+            new Tex("terrainAlphaMap", 64, 64, Shape.Melt, 255, 255, 255),
             new Tex("lightingCircle", 64, 64, Shape.Glow, 255, 255, 255),
             new Tex("alphaCircle", 64, 64, Shape.Glow, 255, 255, 255),
             new Tex("PlaceCircle", 64, 64, Shape.Disc, 255, 255, 255),
@@ -139,6 +140,9 @@ namespace PlaceholderContent
                             break;
                         case Shape.Glow:
                             c = colour * MathHelper.Clamp(1f - r, 0f, 1f);
+                            break;
+                        case Shape.Melt:
+                            c = colour * MathHelper.Clamp(3f * (1f - r), 0f, 1f);
                             break;
                         case Shape.Sweep:
                             float turn = (float)((Math.Atan2(dx, -dy) / MathHelper.TwoPi + 1.0) % 1.0);

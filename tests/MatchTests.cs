@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using TowerCore.Runtime;
 using TowerVersus.AI;
 using Xunit;
 
@@ -21,13 +22,13 @@ namespace TowerVersus.Tests
             this.host = host;
         }
 
-        static MainGameComponent StartMatch(GameMode mode)
+        static MainGameComponent StartMatch(GameMode mode, bool human = true)
         {
             if (Trunk.Inst.MGC != null)
             {
                 Trunk.Inst.MGC.Exit();
             }
-            Trunk.Inst.G.Human = true;
+            Trunk.Inst.G.Human = human;
             Trunk.Inst.G.DisableInput = true;
             Trunk.Inst.G.LoadMainGame(null, null, mode);
             while (!Trunk.Inst.GameReadyStatus)
@@ -132,6 +133,82 @@ namespace TowerVersus.Tests
                 player.Update(Tick(60f));
                 Assert.Equal(Player.moneyLimit, player.Money);
                 Assert.True(buyAt(-0.3f, 0.1f));
+
+                // Ground only partly melted is still snow
+                Vector2 spot = new Vector2(0.2f, -0.15f);
+                Assert.True(player.CanPlace(spot));
+                Trunk.Inst.G.AlphaMapUpdate.SetData(0, Player.GetArrayIndex(spot), new[] { new Color(100, 100, 100) }, 0, 1);
+                Assert.False(player.CanPlace(spot));
+
+                // Every slot of the type list filled: the types still cycle round
+                TowerBasis[] towerTypes = Array.FindAll(Trunk.Inst.G.TowerTypes, t => t != null);
+                HumanTowerPlayer full = new HumanTowerPlayer(PlayerIndex.Three, towerTypes, 1);
+                full.DecrementTowerType();
+                Assert.Same(towerTypes[towerTypes.Length - 1], full.CurBuildType);
+                EnemyBasis[] creepTypes = Array.FindAll(Trunk.Inst.G.EnemyTypes, t => t != null);
+                HumanCreepPlayer fullCreeps = new HumanCreepPlayer(PlayerIndex.Four, creepTypes, 1);
+                fullCreeps.IncrementCreepType();
+                Assert.Same(creepTypes[1], fullCreeps.CurBuildType);
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void TowerAIMovesToItsBuildSpotStoppingAtTheEdgeAndPicksOneWithNoTowerNearAThreat()
+        {
+            host.Run(() =>
+            {
+                MainGameComponent mgc = StartMatch(GameMode.Normal, false);
+                AITowerPlayer ai = (AITowerPlayer)mgc.Players.Find(p => p is AITowerPlayer);
+                float vertSize = Trunk.Inst.GetVertSize();
+                foreach (Vector2 target in new[] { new Vector2(0.3f, -0.2f), new Vector2(1.1f, 0.2f), new Vector2(-1.1f, 0f),
+                    new Vector2(0f, 1.2f * vertSize), new Vector2(0.2f, -1.2f * vertSize) })
+                {
+                    ai.Position = Vector2.Zero;
+                    TowerMoveState move = new TowerMoveState(ai, target);
+                    int frames = 0;
+                    for (; frames < 200 && !move.ShouldPop(); frames++)
+                    {
+                        move.Update(Tick(0.05f));
+                        Play(mgc, 0.05f, 0.05f, false);
+                    }
+                    Assert.True(frames < 200, "the cursor stops on its way to " + target + " at " + ai.Position);
+                }
+
+                // With no tower left on the field the decision still comes back
+                mgc.CurGameTime = Tick(0f);
+                GenerateTowerThreatList generate = new GenerateTowerThreatList(null);
+                for (int i = 0; i < 100 && !generate.ShouldPop(); i++)
+                {
+                    generate.Update(mgc.CurGameTime);
+                }
+                mgc.Towers.Clear();
+                System.Threading.Tasks.Task decide = System.Threading.Tasks.Task.Run(() => new TowerThreatBasedDecisionState(ai, new TestTowerBody(ai)));
+                Assert.True(decide.Wait(10000), "the decision hangs");
+                return 0;
+            });
+        }
+
+        [Fact]
+        public void AnimatedUnitCopiesStartSpreadThroughTheirClipAndSwitchClips()
+        {
+            host.Run(() =>
+            {
+                MainGameComponent mgc = StartMatch(GameMode.Normal);
+                ModelDetails template = mgc.AnimationCollection.models[MainGameComponent.AnimIndex_CreepDeath];
+                Assert.True(template.UseAnimation);
+                ModelDetailCollection copies = new ModelDetailCollection(5, new Random(1));
+                copies.AllocateDetails(template, 1, 4);
+                double duration = template.CurrentClip.Duration.TotalMilliseconds;
+                for (int k = 1; k < 4; k++)
+                {
+                    Assert.InRange(copies.models[1 + k].AnimationPlayer.CurrentTime.TotalMilliseconds, duration * k / 4 - 1.5, duration * k / 4 + 1.5);
+                }
+
+                ModelDetails copy = template.Clone();
+                string clip = System.Linq.Enumerable.Last(template.AnimationSkinningData.AnimationClips.Keys);
+                copy.SetClip(clip);
+                Assert.Same(template.AnimationSkinningData.AnimationClips[clip], copy.CurrentClip);
                 return 0;
             });
         }

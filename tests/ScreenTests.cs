@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -266,6 +267,17 @@ namespace TowerVersus.Tests
                 ControlComponent controls = Screen<ControlComponent>();
                 Press(Keys.X);
                 Assert.True(controls.ShowCreepControls);
+                // Their captions (depth 0) are sorted in front of the button images (0.05)
+                RenderTarget2D target = new RenderTarget2D(Trunk.Inst.GraphicsDevice, 64, 32);
+                Trunk.Inst.GraphicsDevice.SetRenderTarget(target);
+                Trunk.Inst.SpriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
+                new TextDisplayConfig(Trunk.Inst.G.sfKremlin, "MOVE", Vector2.Zero, TextAlignment.TopLeft, 0.5f, Color.White, 0f).Draw(Trunk.Inst.SpriteBatch);
+                Trunk.Inst.SpriteBatch.Draw(Trunk.Inst.G.Pixel, target.Bounds, null, Color.Red, 0f, Vector2.Zero, SpriteEffects.None, 0.05f);
+                Trunk.Inst.SpriteBatch.End();
+                Trunk.Inst.GraphicsDevice.SetRenderTarget(null);
+                Color[] pixels = new Color[64 * 32];
+                target.GetData(pixels);
+                Assert.Contains(pixels, c => c.G > 200);
                 Press(Keys.Space);
                 Assert.Same(match, Screen<ComponentTransition>()?.dgcOut);
                 Frames(1f);

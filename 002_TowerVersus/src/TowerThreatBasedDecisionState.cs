@@ -46,7 +46,7 @@ namespace TowerVersus
             else
             {
 
-                //repeatedly select list until at least one culled tower remains
+                //repeatedly select list until at least one culled tower remains, while any tower stands
                 do
                 {
                     regioThreatio = gc.SortedThreatLists[Trunk.Inst.GetNextInt(choiceIndexThreatList)];
@@ -69,7 +69,7 @@ namespace TowerVersus
                     {
                         choiceIndexThreatList = gc.SortedThreatLists.Count;
                     }
-                } while (culledTowers.Count < 1);
+                } while (culledTowers.Count < 1 && allTowers.Count > 0);
             }
         }
 

@@ -125,7 +125,7 @@ namespace TowerVersus
                 && arrayPos.Y > unsafeZone && arrayPos.Y < Trunk.Inst.Height - unsafeZone)
             {
                 Trunk.Inst.OnGraphicsThread(() => Trunk.Inst.G.AlphaMapUpdate.GetData<Color>(0, GetArrayIndex(destination), curPixel, 0, 1));
-                if (curPixel[0].R < 0.7)
+                if (curPixel[0].R < 0.7 * 255)
                 {
                     canPlace = false;
                 }

@@ -67,6 +67,7 @@ namespace TowerVersus
             _curBuildType = 0;
             curPixel = new Color[1];
             DemoPlayer = demoPlayer;
+            towerArrSize = towerList.Length;
             for (int i = 0; i < towerList.Length; i++)
             {
                 if (towerList[i] == null)

@@ -36,7 +36,7 @@ namespace TowerVersus
                 } else {
                     models[i] = template.Clone();
                     if (template.UseAnimation) {
-                        models[i].AnimationPlayer.Update(new TimeSpan(0, 0, 0, 0, (int)(full * ((float)i / (float)cap))), true, template.transformationMatrix);
+                        models[i].AnimationPlayer.Update(new TimeSpan(0, 0, 0, 0, (int)(full * ((float)(i - startIndex) / (float)cap))), true, template.transformationMatrix);
                     }
                 }
             }

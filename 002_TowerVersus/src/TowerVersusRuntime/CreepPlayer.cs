@@ -138,6 +138,7 @@ namespace TowerVersus
         {
             creepList = _enemyList;
             _curBuildType = 0;
+            creepArrSize = creepList.Length;
             for(int i = 0; i < creepList.Length; i++)
             {
                 if(creepList[i] == null)

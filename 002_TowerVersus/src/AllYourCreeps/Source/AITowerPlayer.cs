@@ -38,9 +38,9 @@ namespace TowerVersus {
                                 Math.Abs(AIPlayer.Position.Y - AIdestination.Y) < 0.01f) {
                 AIPlayer.Position = AIdestination;
                 return true;
-            } else if (Math.Abs(AIdestination.X) > 1.0f && Math.Abs(AIPlayer.Position.X - 1.0f) < 0.03f) {
+            } else if (Math.Abs(AIdestination.X) > .9f && Math.Abs(Math.Abs(AIPlayer.Position.X) - .9f) < 0.03f) {
                 return true;
-            } else if (Math.Abs(AIdestination.Y) > Trunk.Inst.GetVertSize() && Math.Abs(AIPlayer.Position.Y - Trunk.Inst.GetVertSize()) < 0.05f) {
+            } else if (Math.Abs(AIdestination.Y) > .9f * Trunk.Inst.GetVertSize() && Math.Abs(Math.Abs(AIPlayer.Position.Y) - .9f * Trunk.Inst.GetVertSize()) < 0.05f) {
                 return true;
             }
             return false;

@@ -26,12 +26,12 @@ namespace TowerVersus
 
         public void Draw(SpriteBatch sb)
         {
-            sb.DrawString(spFont, strText, position, tint, 0f, origin, scale, SpriteEffects.None, scale);
+            sb.DrawString(spFont, strText, position, tint, 0f, origin, scale, SpriteEffects.None, layerDepth);
         }
 
         public void Draw(SpriteBatch sb, Vector2 newPos)
         {
-            sb.DrawString(spFont, strText, newPos, tint, 0f, origin, scale, SpriteEffects.None, scale);
+            sb.DrawString(spFont, strText, newPos, tint, 0f, origin, scale, SpriteEffects.None, layerDepth);
         }
 
         public static Vector2 GetOrigin(SpriteFont sf, string strText, TextAlignment _align)

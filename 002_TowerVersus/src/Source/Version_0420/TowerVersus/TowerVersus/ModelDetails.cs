@@ -242,6 +242,7 @@ namespace TowerVersus
             SkinEffect = other.SkinEffect;
             ModelScale = other.ModelScale;
             UseAnimation = other.UseAnimation;
+            AnimationSkinningData = other.AnimationSkinningData;
             transforms = other.transforms;
             Bounds = other.Bounds;
             transformationMatrix = other.transformationMatrix;
