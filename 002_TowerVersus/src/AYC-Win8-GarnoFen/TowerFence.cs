@@ -225,7 +225,7 @@ namespace TowerVersus
 
                 this.toDraw[i].rootPosition = newPos + (i * pieceSpacing) + dir * TowerFence.wallOffset * this.wallSegmentStretch;
 
-                this.toDraw[i].drawPosition = this.toDraw[i].drawPosition;
+                this.toDraw[i].drawPosition = this.toDraw[i].rootPosition;
 
                 this.toDraw[i].scale = this.wallSegmentStretch;
 

@@ -160,7 +160,8 @@ namespace TowerVersus
         {
             for (int a = 0; a < 2; a++)
             {
-                cameraSettings[a] = trackTimer.Vector3Lerp(Track_OrigPos[a], Track_FinalPos[a]);
+                lock (eyeLock)
+                    cameraSettings[a] = trackTimer.Vector3Lerp(Track_OrigPos[a], Track_FinalPos[a]);
             }
 
                 GetUpVector(ref cameraSettings);

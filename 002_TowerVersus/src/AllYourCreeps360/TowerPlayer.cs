@@ -215,7 +215,7 @@ namespace TowerVersus
         /// <returns>True if purchased.</returns>
         public bool AttemptBuy()
         {
-            if (Money > TrueCost && canPlace)
+            if (Money >= TrueCost && canPlace)
             {
                 if (Trunk.Inst.G.defaultTower >= 0)
                 {

@@ -612,6 +612,7 @@ namespace TowerVersus
             CurTarget = null;
             attackTimer.Stop();
             attackTimer = null;
+            threatUpdateTimer.Stop();
 
         }
 
@@ -660,7 +661,7 @@ namespace TowerVersus
         public void TakeDamage(float amt, Tower src)
         {
             Health -= amt;
-            if (Health < 0 && !dying)
+            if (Health <= 0 && !dying)
             {
                 Death();
             }
@@ -670,6 +671,7 @@ namespace TowerVersus
                 if (_template.BasicBehavior == EnemyBasicBehavior.Mini || _template.BasicBehavior == EnemyBasicBehavior.Aggressive )
                 {
                     checkTower = src;
+                    targetTower = false;
                     Trunk.Inst.PhysWorld.RayCast(new RayCastCallback(RCCallback), Position, src.Position);
                     if (targetTower)
                     {

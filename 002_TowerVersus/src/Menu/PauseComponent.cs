@@ -58,7 +58,7 @@ namespace TowerVersus
                     {
                         pausedPlayer = indx;
                         WaitForFirstPress = false;
-                        break;
+                        return;
                     }
                 }
             }

@@ -330,7 +330,7 @@ namespace TowerVersus
                 creditFallTimer.Start();
                 if (creditRaiseTimer.Running)
                 {
-                    creditFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(creditRaiseTimer.Delta * creditRaiseTimer.MillisecondsUntilExpire))));
+                    creditFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - creditRaiseTimer.Delta) * creditRaiseTimer.MillisecondsUntilExpire))));
                     creditRaiseTimer.Stop();
                 }
                 creditRollTimer.Stop();
@@ -344,7 +344,7 @@ namespace TowerVersus
                 creditRaiseTimer.Start();
                 if (creditFallTimer.Running)
                 {
-                    creditRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(creditFallTimer.Delta * creditFallTimer.MillisecondsUntilExpire))));
+                    creditRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - creditFallTimer.Delta) * creditFallTimer.MillisecondsUntilExpire))));
                     creditFallTimer.Stop();
                 }
                 creditRollTimer.Start();
@@ -360,7 +360,7 @@ namespace TowerVersus
                 mainFallTimer.Start();
                 if (mainRaiseTimer.Running)
                 {
-                    mainFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(mainRaiseTimer.Delta * mainRaiseTimer.MillisecondsUntilExpire))));
+                    mainFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - mainRaiseTimer.Delta) * mainRaiseTimer.MillisecondsUntilExpire))));
                     mainRaiseTimer.Stop();
                 }
                 mainRollTimer.Stop();
@@ -374,7 +374,7 @@ namespace TowerVersus
                 mainRaiseTimer.Start();
                 if (mainFallTimer.Running)
                 {
-                    mainRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(mainFallTimer.Delta * mainFallTimer.MillisecondsUntilExpire))));
+                    mainRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - mainFallTimer.Delta) * mainFallTimer.MillisecondsUntilExpire))));
                     mainFallTimer.Stop();
                 }
                 mainRollTimer.Start();
@@ -389,7 +389,7 @@ namespace TowerVersus
                 endlessFallTimer.Start();
                 if (endlessRaiseTimer.Running)
                 {
-                    endlessFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(endlessRaiseTimer.Delta * endlessRaiseTimer.MillisecondsUntilExpire))));
+                    endlessFallTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - endlessRaiseTimer.Delta) * endlessRaiseTimer.MillisecondsUntilExpire))));
                     endlessRaiseTimer.Stop();
                 }
                 endlessRollTimer.Stop();
@@ -402,7 +402,7 @@ namespace TowerVersus
                 endlessRaiseTimer.Start();
                 if (endlessFallTimer.Running)
                 {
-                    endlessRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)(endlessFallTimer.Delta * endlessFallTimer.MillisecondsUntilExpire))));
+                    endlessRaiseTimer.Update(new GameTime(new TimeSpan(0, 0, 0), new TimeSpan(0, 0, 0, 0, (int)((1 - endlessFallTimer.Delta) * endlessFallTimer.MillisecondsUntilExpire))));
                     endlessFallTimer.Stop();
                 }
                 endlessRollTimer.Start();

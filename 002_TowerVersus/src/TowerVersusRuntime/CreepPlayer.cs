@@ -92,7 +92,7 @@ namespace TowerVersus
         /// because we want to spawn multiple creeps depending on the cost.</returns>
         public bool AttemptCreepBuy()
         {
-            if (Money > TrueCost && canPlace)
+            if (Money >= TrueCost && canPlace)
             {
                 float size = 0.045f;
                 for (float i = -2 * size; i < 2.1f * size; i += size)

@@ -197,7 +197,7 @@ namespace TowerVersus
         public virtual void TakeDamage(float amt, Enemy source)
         {
             this.Health -= amt;
-            if (this.Health < 0f && !dying)
+            if (this.Health <= 0f && !dying)
             {
                 Death();
                 if (source != null)

@@ -554,7 +554,7 @@ namespace TowerVersus
             {
                 for (int i = 0; i < moneyToSpend; i++)
                 {
-                    Towers.Add(new Tower(G.TowerTypes[towerType], towerType, new Vector2(j * 0.25f, -tempThresh + (2.0f * tempThresh) * i / (moneyToSpend - 1))));
+                    Towers.Add(new Tower(G.TowerTypes[towerType], towerType, new Vector2(j * 0.25f, -tempThresh + (2.0f * tempThresh) * i / Math.Max(moneyToSpend - 1, 1))));
                 }
             }
         }
@@ -1172,9 +1172,10 @@ namespace TowerVersus
             }
 
             //Init the main tower
-            Towers.Add(new MainTower
-                (Trunk.Inst.Content.Load<Texture2D>("Lux"),
-                    Vector2.Zero));
+            lock (Trunk.Inst.GraphicsLock)
+                Towers.Add(new MainTower
+                    (Trunk.Inst.Content.Load<Texture2D>("Lux"),
+                        Vector2.Zero));
 
 
             //Initialize the AI

@@ -34,6 +34,10 @@ namespace TowerVersus
             layerDepth = _depth;
             rotation = _rot;
             origin = SpriteDisplayConfig.GetOrigin(tex, align);
+            if (_source != null)
+            {
+                origin *= new Vector2(sourceRect.Width / (float)tex.Width, sourceRect.Height / (float)tex.Height);
+            }
             
             this.drawEffect = sEffect;
         }

@@ -151,6 +151,7 @@ namespace TowerVersus
                     break;
             }
             rotate = MathHelper.ToRadians(rotate);
+            logo = drawTower ? Trunk.Inst.G.towerHammer : Trunk.Inst.G.creepStar;
             for (int i = 0; i < example.SkinEffect.Length; i++)
             {
                 foreach (IEffectNormal e in example.SkinEffect[i])
