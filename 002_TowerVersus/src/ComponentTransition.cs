@@ -15,13 +15,13 @@ namespace TowerVersus
         public float secIn { get; private set; }
         public float secOut { get; private set; }
 
-        private readonly bool inDestroy;
+        private readonly bool keepIn;
         private readonly bool outExists;
         private readonly bool inVisible;
-        public ComponentTransition(Game g, DrawableGameComponent _dIn, DrawableGameComponent _dOut, float timeIn, float timeOut, bool _inDestroy, bool _outExists, bool _inVisible)
+        public ComponentTransition(Game g, DrawableGameComponent _dIn, DrawableGameComponent _dOut, float timeIn, float timeOut, bool _keepIn, bool _outExists, bool _inVisible)
             : this(g, _dIn, _dOut, timeIn, timeOut)
         {
-            this.inDestroy = _inDestroy;
+            this.keepIn = _keepIn;
             this.outExists = _outExists;
             this.inVisible = _inVisible;
         }
@@ -56,7 +56,7 @@ namespace TowerVersus
             {
                 if(!this.inVisible)
                     dgcIn.Visible = false;
-                if (!inDestroy)
+                if (!keepIn)
                 {
                     this.Game.Components.Remove(this.dgcIn);
                     if (this.dgcIn is MainGameComponent)

@@ -213,8 +213,8 @@ namespace TowerVersus
         public static Rectangle GrowRect(Rectangle a, float amount)
         {
             Rectangle toReturn = a;
-            toReturn.Inflate((int)((float)amount * Trunk.Inst.Width), (int)((float)amount * Trunk.Inst.Width));
-            toReturn.Offset((int)((float)amount * Trunk.Inst.Width), 0);
+            toReturn.Inflate((int)(amount * Trunk.Inst.Width), (int)(amount * Trunk.Inst.Width));
+            toReturn.Offset((int)(amount * Trunk.Inst.Width), 0);
             return toReturn;
         }
 

@@ -10,7 +10,7 @@ namespace TowerVersus
 
         readonly bool creepsWon;
         readonly string strGameWinText;
-        string strGameLength;
+        string strSeconds;
         readonly MainGameComponent _mgc;
         readonly System.Collections.Generic.Dictionary<PlayerIndex,bool> playerTemplate;
         readonly float gameLength;
@@ -108,7 +108,7 @@ namespace TowerVersus
         public string GetDisplayText(int timeValue)
         {
             string seconds = ("0" + (timeValue % 60));
-            strGameLength = ":" + seconds.Substring(seconds.Length - 2, 2);
+            strSeconds = ":" + seconds.Substring(seconds.Length - 2, 2);
             timeValue -= timeValue % 60;
             timeValue /= 60;
             string minutes = timeValue.ToString();
@@ -116,7 +116,7 @@ namespace TowerVersus
             {
                 minutes = "0" + minutes;
             }
-            return (minutes + strGameLength);
+            return (minutes + strSeconds);
         }
 
         void flipTimer_ExpiredEvent(Timer timer)

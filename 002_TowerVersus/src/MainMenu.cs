@@ -14,7 +14,7 @@ namespace TowerVersus
         private const int CREDITINDEX = 3;
         private const float TEXTSCROLLSPEED = 1250;
         private const int CREDIT_LINES_ON_SCREEN = 8;
-        private int creditLine1; //this is the line that we display title.
+        private int creditHttpLine; //this is the line that we draw the http slashes over.
         private string[] creditText;
         private int curCreditIndex;
         private bool displayCredits;
@@ -136,9 +136,9 @@ namespace TowerVersus
             mainMenu = new Menu(5, Trunk.Inst.G.sfKremlin, Trunk.Inst.G.WindowTex, Trunk.Inst.G.DirtyFilter, Trunk.Inst.G.SelectorTex, Trunk.Inst.GraphicsDevice,
                                 new Vector2(0.65f, 0.15f), new Vector2(0.25f, 0.40f), false);
             mainMenu.SetMenuItem(0, 0.00f, 1.0f, "");
-            mainMenu.SetMenuItem(1, 0.03f, 0.60f, "START");
-            mainMenu.SetMenuItem(2, 0.08f, 0.60f, "ENDLESS");
-            mainMenu.SetMenuItem(3, 0.13f, 0.60f, "CREDITS");
+            mainMenu.SetMenuItem(MAININDEX, 0.03f, 0.60f, "START");
+            mainMenu.SetMenuItem(ENDLESSINDEX, 0.08f, 0.60f, "ENDLESS");
+            mainMenu.SetMenuItem(CREDITINDEX, 0.13f, 0.60f, "CREDITS");
             mainMenu.SetMenuItem(4, 0.18f, 0.60f, "QUIT");
 
             mainMenu.selectorScale.Y = 0.035f * Trunk.Inst.Width / mainMenu.selector.Height;
@@ -177,7 +177,7 @@ namespace TowerVersus
             creditBuilder.Add("    FREESOUND");
             creditBuilder.Add("SFX CREDITS ONLINE:");
             
-            creditLine1 = creditBuilder.Count;
+            creditHttpLine = creditBuilder.Count;
             creditBuilder.Add("http:    www.gamestudio.example  ");
             creditBuilder.Add("    all-your-creeps  ");
             creditBuilder.Add("");
@@ -253,7 +253,6 @@ namespace TowerVersus
 
         protected override void LoadContent()
         {
-            // BEGIN: mainMenu
             fullScreen = new Rectangle(0, 0, Trunk.Inst.Width, Trunk.Inst.Height);
 
 
@@ -267,18 +266,18 @@ namespace TowerVersus
 
         public void flashTimer_UpdateEvent(Timer timer)
         {
-            float flera;
+            float lerpAmount;
 
             if (timer.Delta < 0.5f)
             {
-                flera = Math.Min(timer.Delta * 1.2f, 1);
+                lerpAmount = Math.Min(timer.Delta * 1.2f, 1);
             }
             else
             {
-                flera = Math.Min((1 - timer.Delta) * 1.2f, 1);
+                lerpAmount = Math.Min((1 - timer.Delta) * 1.2f, 1);
             }
 
-            flashColor = Color.Lerp(Color.Red, Color.White, flera);
+            flashColor = Color.Lerp(Color.Red, Color.White, lerpAmount);
             _flashColorAlpha = new Color(flashColor.R, flashColor.G, flashColor.B, (byte)0);
         }
 
@@ -482,7 +481,6 @@ namespace TowerVersus
 
         public override void Draw(GameTime gameTime)
         {
-            // BEGIN: mainMenu
             Trunk.Inst.SpriteBatch.Begin();
             Trunk.Inst.SpriteBatch.Draw(Trunk.Inst.G.mainScreen,
                                    fullScreen,
@@ -521,7 +519,7 @@ namespace TowerVersus
             }
             if (displayCredits || creditFallTimer.Running)
             {
-                DrawCredits(creditRaiseTimer, creditFallTimer, creditRollTimer, curCreditIndex, creditText, creditLine1);
+                DrawCredits(creditRaiseTimer, creditFallTimer, creditRollTimer, curCreditIndex, creditText, creditHttpLine);
             }
 
             if (displayMain || mainFallTimer.Running)

@@ -92,19 +92,19 @@ namespace TowerVersus
 
         public static float GetHeight(PlayerIndex pIndex, float playerScale)
         {
-            float html = (.40f * Trunk.Inst.Height);
+            float yPos = (.40f * Trunk.Inst.Height);
             float height = playerScale * Trunk.Inst.G.texNoChoice.Height;
             if (pIndex != PlayerIndex.One)
             {
-                html += height;                
+                yPos += height;                
                 if (pIndex != PlayerIndex.Two)
                 {
-                    html += height;
+                    yPos += height;
                     if (pIndex != PlayerIndex.Three)
-                        html += height;
+                        yPos += height;
                 }
             }
-            return html;
+            return yPos;
         }
 
         public override void Update(GameTime gameTime)

@@ -114,8 +114,7 @@ namespace TowerVersus
 
         public void DrawWindow(object gametime, Color tint)
         {
-            Vector2 off = Vector2.Zero;
-            DrawWindow(gametime, tint, off);
+            DrawWindow(gametime, tint, Vector2.Zero);
         }
 
         public void DrawWindow(object gametime, Color tint, Vector2 offset)
@@ -134,8 +133,7 @@ namespace TowerVersus
 
         public void DrawText(GameTime gametime, Color tint)
         {
-            Vector2 offset = Vector2.Zero;
-            DrawText(gametime, tint, offset);
+            DrawText(gametime, tint, Vector2.Zero);
         }
 
         public void DrawText(GameTime gametime, Color tint, Vector2 offset)
@@ -150,8 +148,7 @@ namespace TowerVersus
 
         public void DrawFilter(GameTime gametime, Color tint)
         {
-            Vector2 offset = Vector2.Zero;
-            DrawFilter(gametime, tint, offset);
+            DrawFilter(gametime, tint, Vector2.Zero);
         }
 
         public void DrawFilter(GameTime gametime, Color tint, Vector2 offset)
