@@ -171,15 +171,15 @@ namespace TowerVersus
 
         public static void SpreadshotBulletReset(ref Bullet[] bullets, Vector2 start, Vector2 target)
         {
-            float maxDeg = MathHelper.ToRadians(MathHelper.Lerp(45, 5,
+            float maxAngle = MathHelper.ToRadians(MathHelper.Lerp(45, 5,
                 Vector2.Distance(start, target) / bullets[0].towerSrc.Template.Range));
-            float minDeg = 0 - maxDeg;
+            float minAngle = 0 - maxAngle;
 
             Vector2 normVec = Vector2.Normalize(target - start);
 
             for (int a = 0; a < bullets.Length; a++)
             {
-                Vector2 newTarget = Vector2.Transform(normVec, Matrix.CreateRotationZ(minDeg + (a * (maxDeg / 2.0f))));
+                Vector2 newTarget = Vector2.Transform(normVec, Matrix.CreateRotationZ(minAngle + (a * (maxAngle / 2.0f))));
                 bullets[a].TowerBulletReset(start, start + newTarget);
                 bullets[a].MissileSmoke =
                     Trunk.Inst.MGC.AddRocketSmoke(new Vector3(start.X, 0.035f, start.Y),

@@ -83,20 +83,19 @@ namespace TowerVersus
             float aspect_ratio;
             float vertMeterFOV, horizRadFOV, layout_min;
 
-            Viewport viewport = Trunk.Inst.GraphicsDevice.Viewport;
-            aspect_ratio = viewport.AspectRatio;
+            aspect_ratio = Trunk.Inst.GraphicsDevice.Viewport.AspectRatio;
 
             vertMeterFOV = 2f * Trunk.Inst.GetVertSize();
             horizRadFOV = (float)Math.Atan(aspect_ratio * Math.Tan(FieldOfView / 2)) * 2;
 
             //figure out the minimum height for the camera
             layout_min = 1 / (float)Math.Tan(horizRadFOV / 2);
-            float lesser_vert_fov = Math.Max(vertMeterFOV, layout_min);
+            float cameraHeight = Math.Max(vertMeterFOV, layout_min);
 
             lock (eyeLock)
             {
                 // The camera's position.
-                toSet[0] = new Vector3(0.0f, lesser_vert_fov, vertMeterFOV);
+                toSet[0] = new Vector3(0.0f, cameraHeight, vertMeterFOV);
 
                 // The point to look at.
                 toSet[1] = new Vector3(0, 0, 0);

@@ -61,7 +61,7 @@ namespace TowerVersus
             Trunk.Inst.GraphicsDevice.BlendState = BlendState.AlphaBlend;
             Vector3 drawColor = Vector3.One;
             Vector3 tint = canPlace ? new Vector3(.2f, 1f, .2f) : new Vector3(1f, .1f, .1f);
-            Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[4].index].Draw(new Vector3(Position.X, HeightOffset, Position.Y), 0f,
+            Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[(int)Zones.TowerDead].index].Draw(new Vector3(Position.X, HeightOffset, Position.Y), 0f,
                     false, false, 0.6f, drawColor, true, false, tint);
             Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[5 + _curBuildType].index].Draw(
                 new Vector3(Position.X, Tower.basicHeight + HeightOffset, Position.Y), 0f,

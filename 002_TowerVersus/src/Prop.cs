@@ -17,11 +17,11 @@ namespace TowerVersus
             props = new ModelDetails[10];
             lock (Trunk.Inst.GraphicsLock)
             {
-                props[1] = new ModelDetails("Models/Props/Rock", "Models/Props/RockNormals", 0.008f, "", false, true, 128);
+                props[(int)PropType.Rock] = new ModelDetails("Models/Props/Rock", "Models/Props/RockNormals", 0.008f, "", false, true, 128);
             }
             lock (Trunk.Inst.GraphicsLock)
             {
-                props[2] = new ModelDetails("Models/Props/Crate", "Models/Props/CrateNormals", Prop.crateSize, "", false, true, 128);
+                props[(int)PropType.Crate] = new ModelDetails("Models/Props/Crate", "Models/Props/CrateNormals", Prop.crateSize, "", false, true, 128);
             }
 
             for (int i = 0; i < props.Length; i++)

@@ -119,7 +119,7 @@ namespace TowerVersus
 
             this.CreateFenceEffect();
 
-            this.UpdateTowerPosition(0.0f);
+            this.UpdateFencePosition(0.0f);
 
             // Rise the fence up.
             this.RiseTimer = new Timer();
@@ -134,16 +134,16 @@ namespace TowerVersus
         #region Timer event handlers.
         private void RiseTimer_UpdateEvent(Timer timer)
         {
-            this.UpdateTowerPosition(1.0f - timer.Delta);
+            this.UpdateFencePosition(1.0f - timer.Delta);
         }
 
         private void RiseTimer_ExpiredEvent(Timer timer)
         {
-            this.UpdateTowerPosition(0.0f);
+            this.UpdateFencePosition(0.0f);
         }
         #endregion
 
-        public void UpdateTowerPosition(float offset)
+        public void UpdateFencePosition(float offset)
         {
             if (this.ShiftFence)
             {
@@ -153,8 +153,8 @@ namespace TowerVersus
                 Vector3 newPos = new Vector3(pos.X, TowerFence.wallSink, pos.Y);
                 Vector3 newPoint = new Vector3(point.X, TowerFence.wallSink, point.Y);
                 Vector3 dir = Vector3.Normalize(newPoint - newPos);
-                float modSegmentCount = Vector3.Distance(newPos, newPoint) / this.wallSegmentCount;
-                float modStretch = modSegmentCount / normalWallLength;
+                float modSegmentLength = Vector3.Distance(newPos, newPoint) / this.wallSegmentCount;
+                float modStretch = modSegmentLength / normalWallLength;
                 Vector3 pieceSpacing = dir * normalWallLength * modStretch;
                 float angle = (float)Math.Acos(Vector2.Dot(-Vector2.UnitY, Vector2.Normalize(point - pos)));
                 if (Vector2.Normalize(point - pos).X < 0.0f)

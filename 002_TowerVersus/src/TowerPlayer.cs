@@ -152,7 +152,7 @@ namespace TowerVersus
             {
                 HeightOffset = 0;
             }
-            if (Position.Y > .2f && Position.X > -.35f && Position.X <.35f && Position.Y > Trunk.Inst.MGC.TowerCursorOffset)
+            if (Position.Y > MainGameComponent.TowerPlayerOffsetBase && Position.X > -.35f && Position.X <.35f && Position.Y > Trunk.Inst.MGC.TowerCursorOffset)
             {
                 Trunk.Inst.MGC.TowerCursorOffset = Position.Y;
             }
@@ -250,7 +250,7 @@ namespace TowerVersus
             Trunk.Inst.GraphicsDevice.BlendState = BlendState.AlphaBlend;
             Vector3 drawColor = Vector3.One;
             Vector3 tint = canPlace ? new Vector3(.2f, 1f, .2f) : new Vector3(1f, .1f, .1f);
-            Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[4].index].Draw(new Vector3(Position.X, HeightOffset, Position.Y), 0f,
+            Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[(int)Zones.TowerDead].index].Draw(new Vector3(Position.X, HeightOffset, Position.Y), 0f,
                     false, false, 0.6f, drawColor, true, false, tint);
             Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[5+_curBuildType].index].Draw(
                     new Vector3(Position.X, Tower.basicHeight + HeightOffset, Position.Y), 0f,

@@ -259,7 +259,7 @@ namespace TowerVersus
                 basicSize*(_template.Radius), (1 / (_template.Radius * _template.Radius * basicSize * basicSize * (float)Math.PI)));
 
             _physBody.BodyType = BodyType.Dynamic;
-            _physBody.FixtureList[0].CollisionGroup = 2;
+            _physBody.FixtureList[0].CollisionGroup = (short)collisionGroups.Units;
             _physBody.FixtureList[0].Restitution = 0f;
             _physBody.FixtureList[0].CollisionCategories = Category.Cat2;
             _physBody.FixtureList[0].CollidesWith = Category.Cat15 | Category.Cat16 | Category.Cat17 | Category.Cat18 | Category.Cat19 | Category.Cat20;
@@ -538,7 +538,7 @@ namespace TowerVersus
             }
             if ((_templateIndex == 0 || _templateIndex == 2) && Velocity.LengthSquared() < 0.00001f) //Anims, TM
             {
-                toDraw.miscData = 53 + _templateIndex;
+                toDraw.miscData = MainGameComponent.AnimIndex_CreepIdle + _templateIndex;
             }
             else if (toDraw.miscData > 48 && !dying)
             {
@@ -551,7 +551,7 @@ namespace TowerVersus
         {
             if (_templateIndex == 0 || _templateIndex == 2) //Anims, TM (Run)
             {
-                toDraw.miscData = 53 + _templateIndex;                
+                toDraw.miscData = MainGameComponent.AnimIndex_CreepIdle + _templateIndex;                
             }
             else
             {
@@ -624,7 +624,7 @@ namespace TowerVersus
         {
             if (_template.BasicBehavior == EnemyBasicBehavior.Swarm)
             {
-                float jitterAngle = (float)MathHelper.ToRadians(60);
+                float jitterAngle = MathHelper.ToRadians(60);
                 Matrix jr = Matrix.CreateRotationZ(jitterAngle);
                 Vector2 newVelocity = Direction * 0.06f;
 

@@ -142,7 +142,7 @@ namespace TowerVersus
             }
             else
             {
-                box = Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[4].index].Bounds;
+                box = Trunk.Inst.MGC.AnimationCollection.models[Trunk.Inst.MGC.AnimationCollection.Zones[(int)Zones.TowerDead].index].Bounds;
             }
             this.towerWidth = (box.Max.Z - box.Min.Z) / 2f;
             this.towerOrigHeight = (box.Max.Y - box.Min.Y) * TrueSize3D;
