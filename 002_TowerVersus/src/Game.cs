@@ -358,15 +358,13 @@ namespace TowerVersus {
             inputComp = new InputComponent(this);
             this.Components.Add(inputComp);
 
-            TimerManagerComponent tmc = new TimerManagerComponent(this);
-            Components.Add(tmc);
+            Components.Add(new TimerManagerComponent(this));
 
             Trunk.Inst.Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45),
                                                         GraphicsDevice.Viewport.AspectRatio, 0.01f , 10f); 
 
-            ThreadStart trunkContent = new ThreadStart(Trunk.Inst.LoadContent);
-            Thread newfangled = new Thread(trunkContent);
-            newfangled.Start();
+            Thread contentThread = new Thread(Trunk.Inst.LoadContent);
+            contentThread.Start();
 
             if (TestGame || AIWar)
                 LoadMainGame(null, null, GameMode.Normal);

@@ -546,27 +546,27 @@ namespace TowerVersus
         //Spawns a tower for a player
         private void SpawnTower(int towerType)
         {
-            int moneyToSpend = G.TestBaseTowerMoney / G.TowerTypes[towerType].Cost;
-            moneyToSpend = (moneyToSpend + 1) / 2;
+            int towerCount = G.TestBaseTowerMoney / G.TowerTypes[towerType].Cost;
+            towerCount = (towerCount + 1) / 2;
             //hold on to
             float tempThresh = 0.4f;
             for (int j = -1; j < 2; j += 2)
             {
-                for (int i = 0; i < moneyToSpend; i++)
+                for (int i = 0; i < towerCount; i++)
                 {
-                    Towers.Add(new Tower(G.TowerTypes[towerType], towerType, new Vector2(j * 0.25f, -tempThresh + (2.0f * tempThresh) * i / Math.Max(moneyToSpend - 1, 1))));
+                    Towers.Add(new Tower(G.TowerTypes[towerType], towerType, new Vector2(j * 0.25f, -tempThresh + (2.0f * tempThresh) * i / Math.Max(towerCount - 1, 1))));
                 }
             }
         }
         //current mode
         public GameMode GameMode { get; private set; }
         //Spawns an entity for a creep
-        private void EnemySpawn(int towerType)
+        private void EnemySpawn(int creepType)
         {
-            int moneyToSpend = 5 * G.TestBaseCreepMoney / G.EnemyTypes[towerType].Cost;
-            for (int i = 0; i < moneyToSpend; i++)
+            int creepCount = 5 * G.TestBaseCreepMoney / G.EnemyTypes[creepType].Cost;
+            for (int i = 0; i < creepCount; i++)
             {
-                Enemies.Add(new Enemy(G.EnemyTypes[towerType], towerType, GetEntryPoint()));
+                Enemies.Add(new Enemy(G.EnemyTypes[creepType], creepType, GetEntryPoint()));
             }
         }
         //function to create an unusable physOf Enemies and the vertical/horizontal bounds of the screen
@@ -592,9 +592,9 @@ namespace TowerVersus
         public static Vector2 GetEntryPoint()
         {
             Vector2 pos;
-            float width = (float)(Trunk.Inst.Height/(float)Trunk.Inst.Width);
-            float rand = (float)(Trunk.Inst.GetNextRandom() * (width) * 2);
-            rand -= width;
+            float vertSize = Trunk.Inst.Height/(float)Trunk.Inst.Width;
+            float rand = (float)(Trunk.Inst.GetNextRandom() * (vertSize) * 2);
+            rand -= vertSize;
             pos = new Vector2(-0.9f, rand);
             if (Trunk.Inst.GetNextRandom() >= 0.5)
                 pos.X = 0.9f;
@@ -704,7 +704,7 @@ namespace TowerVersus
                 //initialize box2d world
                 
                 //Box2D is used solely for collision detection at the moment
-                int creepsMade = 0, towersMade = 0;
+                int towersMade = 0, creepsMade = 0;
                 Trunk.Inst.PhysWorld = new World(Vector2.Zero);
                 #region Velocity Limit Controller
 
@@ -744,11 +744,11 @@ namespace TowerVersus
                     {
                         if (_template[key])
                         {
-                            towersMade++;
+                            creepsMade++;
                         }
                         else
                         {
-                            creepsMade++;
+                            towersMade++;
                         }
                     }
 
@@ -761,11 +761,11 @@ namespace TowerVersus
                     {
                         if (_template[key])
                         {
-                            Players.Add(new HumanCreepPlayer(key, G.EnemyTypes, towersMade));
+                            Players.Add(new HumanCreepPlayer(key, G.EnemyTypes, creepsMade));
                         }
                         else
                         {
-                            Players.Add(new HumanTowerPlayer(key, G.TowerTypes, creepsMade));
+                            Players.Add(new HumanTowerPlayer(key, G.TowerTypes, towersMade));
                         }
                     }
 
@@ -774,14 +774,14 @@ namespace TowerVersus
                     #region Make AI for empty team slots
 
                     //add AI opponents on each side, if there is no one on one
-                    if (towersMade == 0)
-                    {
-                        towersMade++;
-                        Players.Add(new AICreepPlayer(G.EnemyTypes, 1, CreepDifficulties.NORMAL));
-                    }
-                    else if (creepsMade == 0)
+                    if (creepsMade == 0)
                     {
                         creepsMade++;
+                        Players.Add(new AICreepPlayer(G.EnemyTypes, 1, CreepDifficulties.NORMAL));
+                    }
+                    else if (towersMade == 0)
+                    {
+                        towersMade++;
                         Players.Add(new AITowerPlayer(G.TowerTypes, 1, TowerDifficulties.NORMAL));
                     }
 
@@ -815,8 +815,8 @@ namespace TowerVersus
             }
             if (!Trunk.Inst.disableThreadDraw)
             {
-                ThreadStart threadContactor = MainUpdateLoop;
-                _DrawThread = new Thread(threadContactor);
+                ThreadStart starter = MainUpdateLoop;
+                _DrawThread = new Thread(starter);
                 _DrawThread.Start();
             }     
 
@@ -877,14 +877,13 @@ namespace TowerVersus
         #region Content Loader
         protected override void LoadContent()
         {
-            ThreadStart threadContactor = LoadContentThread;
-            _LoadingThread = new Thread(threadContactor);
+            ThreadStart starter = LoadContentThread;
+            _LoadingThread = new Thread(starter);
             _LoadingThread.Start();
         }
         public void LoadContentThread()
         {
-            Thread thisThread = Thread.CurrentThread;
-            thisThread.SetProcessorAffinity(new[] { 4 });
+            Thread.CurrentThread.SetProcessorAffinity(new[] { 4 });
             while (Trunk.Inst.LoadPercent < 50)
             {
                 Thread.Sleep(200);
@@ -980,7 +979,7 @@ namespace TowerVersus
                 .AllocateDetails(ModelLoader.LoadLaserModel(),
                 AnimIndex_Tower + 3, 1);
             //Set laser color to red
-            AnimationCollection.models[52].SkinEffect[0][2].DiffuseColor = new Vector3(1, 0, 0);
+            AnimationCollection.models[AnimIndex_Tower + 3].SkinEffect[0][2].DiffuseColor = new Vector3(1, 0, 0);
 
             //AnimIndex_CreepIdle
             AnimationCollection
@@ -991,16 +990,16 @@ namespace TowerVersus
                 AnimIndex_CreepIdle + 2, 1);
             AnimationCollection
                 .AllocateDetails(ModelLoader.LoadPigGruntModelNoRot("pig_grunt_death"),
-                AnimIndex_CreepDeath, 4);
+                AnimIndex_CreepDeath, AnimIndex_CreepDeathSize);
             AnimationCollection
                 .AllocateDetails(ModelLoader.LoadAirPigModel("AirPig_Death"),
-                AnimIndex_CreepDeath + 4, 4);
+                AnimIndex_CreepDeath + AnimIndex_CreepDeathSize, AnimIndex_CreepDeathSize);
             AnimationCollection
                 .AllocateDetails(ModelLoader.LoadPigHeavyModelNoRot("pig_grunt_death"),
-                AnimIndex_CreepDeath + 8, 4);
+                AnimIndex_CreepDeath + AnimIndex_CreepDeathSize * 2, AnimIndex_CreepDeathSize);
             AnimationCollection
                 .AllocateDetails(ModelLoader.LoadVarkModel("vark_dying"),
-                AnimIndex_CreepDeath + 12, 4);
+                AnimIndex_CreepDeath + AnimIndex_CreepDeathSize * 3, AnimIndex_CreepDeathSize);
             #endregion
             Trunk.Inst.LoadPercent = 80;
             if (Trunk.Inst.ExitFlag) return;
@@ -1045,8 +1044,8 @@ namespace TowerVersus
 
             //Initialize Snow
             float totalTime = 2;
-            float standard = -0.45f;
-            float changed = 0.9f;
+            float snowMinZ = -0.45f;
+            float snowMaxZ = 0.9f;
             float widthSnow = 1.2f;
 
             //Initialize Smoke, explosion, other sys
@@ -1091,13 +1090,13 @@ namespace TowerVersus
             snowParticleSystem = new SnowParticleSystem(Trunk.Inst.G);
             lock (Trunk.Inst.GraphicsLock)
                 snowParticleSystem.AutoInitialize(GraphicsDevice, Trunk.Inst.Content,
-                new Vector3(-widthSnow, totalTime, standard),
-                new Vector3(widthSnow, totalTime, changed));
+                new Vector3(-widthSnow, totalTime, snowMinZ),
+                new Vector3(widthSnow, totalTime, snowMaxZ));
             emitterList.AddParticleSystem(snowParticleSystem);
 
             snowEmitter = new SnowEmitter(snowParticleSystem,
-                new Vector3(-widthSnow, totalTime, standard),
-                new Vector3(widthSnow, totalTime, changed));
+                new Vector3(-widthSnow, totalTime, snowMinZ),
+                new Vector3(widthSnow, totalTime, snowMaxZ));
 
             emitterList.QueueAdd(snowEmitter);
 
@@ -1160,8 +1159,8 @@ namespace TowerVersus
             int fillUpAmt = (int)((totalTime / ((snowParticleSystem.InitialProperties.VelocityMin.Y + snowParticleSystem.InitialProperties.VelocityMax.Y) / -2)) * snowEmitter.PartPerSecond);
             if (Trunk.Inst.ExitFlag) return;
             Vector3 a, b;
-            a = new Vector3(-widthSnow, 0, standard);
-            b = new Vector3(widthSnow, totalTime, changed); 
+            a = new Vector3(-widthSnow, 0, snowMinZ);
+            b = new Vector3(widthSnow, totalTime, snowMaxZ); 
             for (int i = 0; i < fillUpAmt; i++)
             {
                 lock (Trunk.Inst.GraphicsLock)
@@ -1221,8 +1220,7 @@ namespace TowerVersus
         //Start and run the main particle loop
         public void MainParticleLoop()
         {
-            Thread thisThread = Thread.CurrentThread;
-            thisThread.SetProcessorAffinity(new[] { 3 });
+            Thread.CurrentThread.SetProcessorAffinity(new[] { 3 });
             int delta = 0;
             int oldTime = 0;
             int curTime;
@@ -1372,8 +1370,7 @@ namespace TowerVersus
 
         public void MainUpdateLoop()
         {
-            Thread thisThread = Thread.CurrentThread;
-            thisThread.SetProcessorAffinity(new[] { 4 });
+            Thread.CurrentThread.SetProcessorAffinity(new[] { 4 });
             GameTime gameTime;
             StartUpdateProcessing(out gameTime);
             while (!HaltDraw)
@@ -1420,7 +1417,7 @@ namespace TowerVersus
                 Game,
                 this,
                 new EndGameComponent(G, this, true),
-                TowerPlayerOffsetBase,
+                .2f,
                 .6f,
                 true, //this is for wet handshake
                 false,
@@ -1471,7 +1468,7 @@ namespace TowerVersus
                 Game,
                 this,
                 new EndGameComponent(G, this, false),
-                TowerPlayerOffsetBase,
+                .2f,
                 .6f,
                 true, 
                 false,
@@ -1694,11 +1691,11 @@ namespace TowerVersus
             }
             //Pause game if opposite team hit back from inside pause menu.
             {
-                bool oldPause;
+                bool interrupt;
                 if ((pauseSignal && acceptPause) || (!Game.IsActive && Enabled && !Trunk.Inst.G.TestGame))
                 {
-                    oldPause = !Game.IsActive && Enabled;
-                    Pause(pausedPlayer, oldPause);
+                    interrupt = !Game.IsActive && Enabled;
+                    Pause(pausedPlayer, interrupt);
                     pauseSignal = false;
                 }
                 pauseSignal = false;

@@ -119,14 +119,12 @@ namespace TowerVersus
 
         public double GetNextRandom()
         {
-            double result = RandomGen.NextDouble();
-            return result;
+            return RandomGen.NextDouble();
         }
 
         public int GetNextInt(int total)
         {
-            int result = RandomGen.Next(total);
-            return result;
+            return RandomGen.Next(total);
         }
 
         private World _physWorld;
@@ -216,8 +214,7 @@ namespace TowerVersus
             Vector3 pos = Inst.GraphicsDevice.Viewport.Project(
                 new Vector3(input.X, 0f, input.Y),
                 Inst.Projection, Inst.View, Matrix.Identity);
-            Vector2 result = new Vector2(pos.X, pos.Y);
-            return result;
+            return new Vector2(pos.X, pos.Y);
         }
 
         public static Vector2 GetTruePosition2D(Vector2 input)
