@@ -103,8 +103,7 @@ namespace TowerVersus
         /// <returns>rand val : creep left or creep right</returns>
         private float getRandomCreepX()
         {
-            int random = Trunk.Inst.GetNextInt(2);
-            if (random == 0)
+            if (Trunk.Inst.GetNextInt(2) == 0)
                 return -0.9f;
             else
                 return 0.9f;

@@ -38,7 +38,7 @@ namespace TowerVersus
         Queue<TowerPlayerState> playerStateQueue;
         TestTowerBody testBody;
 
-        public AITowerPlayer(TowerBasis[] _enemyList, int teamCount,TowerDifficulties difficulty) : base(_enemyList,teamCount)
+        public AITowerPlayer(TowerBasis[] _towerList, int teamCount,TowerDifficulties difficulty) : base(_towerList,teamCount)
         {
             testBody = new TestTowerBody(this);
             playerDifficulty = difficulty;

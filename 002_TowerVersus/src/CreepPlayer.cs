@@ -230,13 +230,13 @@ namespace TowerVersus
             Trunk.Inst.MGC.AlphaEffect.Parameters["normalizedTime"].SetValue(normalizedTime);
             Trunk.Inst.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, SamplerState.AnisotropicClamp, DepthStencilState.None, RasterizerState.CullNone, Trunk.Inst.MGC.AlphaEffect);
             Trunk.Inst.SpriteBatch.Draw(Trunk.Inst.MGC.PlaceCircle, TruePosition, null,
-                 (Money >= TrueCost) ? new Color(0.5f, 1f, 0.5f, 1f) : new Color(1f, 0.3f, 0.3f, 1f), 0f, new Vector2((float)(Trunk.Inst.MGC.PlaceCircle.Width), (float)(Trunk.Inst.MGC.PlaceCircle.Height)) / 2f, Trunk.GetTrueSize(Tower.basicSize * 1.4f, Trunk.Inst.MGC.PlaceCircle.Width), SpriteEffects.None, 0f);
+                 (Money >= TrueCost) ? new Color(0.5f, 1f, 0.5f, 1f) : new Color(1f, 0.3f, 0.3f, 1f), 0f, new Vector2(Trunk.Inst.MGC.PlaceCircle.Width, Trunk.Inst.MGC.PlaceCircle.Height) / 2f, Trunk.GetTrueSize(Tower.basicSize * 1.4f, Trunk.Inst.MGC.PlaceCircle.Width), SpriteEffects.None, 0f);
             Trunk.Inst.SpriteBatch.End();
             
             Trunk.Inst.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             for (int i = 0; i < (int)MoneyLimit / (int)TrueCost; i++)
                 Trunk.Inst.SpriteBatch.Draw(Trunk.Inst.MGC.ExtraUnit, TruePosition + new Vector2((Position.X < 0 ? 1 : -1) * Tower.basicSize, (-Tower.basicSize * 0.5f) + (i * Tower.basicSize * 0.25f)) * Trunk.Inst.Width, null,
-                    ((int)Money < (i + 1) * (int)TrueCost) ? new Color(0.7f, 0.7f, 0.7f, 1f) : new Color(0.5f, 1f, 0.5f, 1f), 0f, new Vector2((float)Trunk.Inst.MGC.ExtraUnit.Width / 2f, (float)Trunk.Inst.MGC.ExtraUnit.Height / 2f), Trunk.GetTrueSize(Tower.basicSize * .5f, Trunk.Inst.MGC.ExtraUnit.Width), SpriteEffects.None, 0f);
+                    ((int)Money < (i + 1) * (int)TrueCost) ? new Color(0.7f, 0.7f, 0.7f, 1f) : new Color(0.5f, 1f, 0.5f, 1f), 0f, new Vector2(Trunk.Inst.MGC.ExtraUnit.Width / 2f, Trunk.Inst.MGC.ExtraUnit.Height / 2f), Trunk.GetTrueSize(Tower.basicSize * .5f, Trunk.Inst.MGC.ExtraUnit.Width), SpriteEffects.None, 0f);
             Trunk.Inst.SpriteBatch.End();
         }
 

@@ -92,8 +92,7 @@ namespace TowerVersus
             if (done)
             {
                 //sort now... cheap won't happen every frame.
-                threatSort mysort = new threatSort();
-                threatRegions.Sort(mysort);
+                threatRegions.Sort(new threatSort());
                 Trunk.Inst.MGC.SortedThreatLists = threatRegions;
 
                 Trunk.Inst.MGC.LastThreatUpdateTime = Trunk.Inst.MGC.CurGameTime.TotalGameTime.TotalMilliseconds;

@@ -17,7 +17,7 @@ namespace TowerVersus
         private TestTowerBody testBody;
         private float[] randSelect = new float[] { .1f, -.1f, .07f, -.07f, 0, 0, .08f, -.08f,.12f,-.12f, .13f , -.13f };
         private int testCycle = 1000;
-        private ThreatRegion regioThreatio;
+        private ThreatRegion threatRegion;
 
         public TowerThreatBasedDecisionState(AITowerPlayer player, TestTowerBody testbody)
         {
@@ -41,7 +41,7 @@ namespace TowerVersus
                 {
                     culledTowers.Add(gc.MainTowers[0]);
                 }
-                regioThreatio = gc.SortedThreatLists[0];
+                threatRegion = gc.SortedThreatLists[0];
             }
             else
             {
@@ -49,8 +49,8 @@ namespace TowerVersus
                 //repeatedly select list until at least one culled tower remains, while any tower stands
                 do
                 {
-                    regioThreatio = gc.SortedThreatLists[Trunk.Inst.GetNextInt(choiceIndexThreatList)];
-                    AABB box = regioThreatio.regionBox;
+                    threatRegion = gc.SortedThreatLists[Trunk.Inst.GetNextInt(choiceIndexThreatList)];
+                    AABB box = threatRegion.regionBox;
 
                     //copy list of towers and keep only the ones within threat neighborhood of next threat
                     culledTowers = new List<TowerBase>(75);
@@ -119,7 +119,7 @@ namespace TowerVersus
             //check for pop and proceed with build
             if (canPlace)
             {
-                float[] threatTable = Trunk.creepThreats[regioThreatio.CreepType].getTable();
+                float[] threatTable = Trunk.creepThreats[threatRegion.CreepType].getTable();
                 float maxVal = 0;
                 float secondVal = 0;
                 int maxValIndex = -1;

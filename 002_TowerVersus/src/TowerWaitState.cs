@@ -127,8 +127,7 @@ namespace TowerVersus
         {
             if (done)
             {
-                threatSort ts = new threatSort();
-                threatRegions.Sort(ts);
+                threatRegions.Sort(new threatSort());
                 Trunk.Inst.MGC.SortedThreatLists = threatRegions;
                 Trunk.Inst.MGC.LastThreatUpdateTime = Trunk.Inst.MGC.CurGameTime.TotalGameTime.TotalMilliseconds;
             }

@@ -14,8 +14,8 @@ namespace TowerVersus.AI
         public int halfWidth;
         public int halfHeight;
         public AStarCoord halfCoord;
-        public float vertFactor;
-        public float horizFactor;
+        public float widthFactor;
+        public float heightFactor;
         public int nextGenID;
         public bool pathExists;
 
@@ -25,10 +25,10 @@ namespace TowerVersus.AI
 
         public AStar()
         {
-            vertFactor = 1f / Tower.basicSize;
-            horizFactor = Trunk.Inst.GetVertSize() / Tower.basicSize;
-            halfWidth = (int)Math.Ceiling(vertFactor);
-            halfHeight = (int)Math.Ceiling(horizFactor);
+            widthFactor = 1f / Tower.basicSize;
+            heightFactor = Trunk.Inst.GetVertSize() / Tower.basicSize;
+            halfWidth = (int)Math.Ceiling(widthFactor);
+            halfHeight = (int)Math.Ceiling(heightFactor);
             halfCoord = new AStarCoord(halfWidth, halfHeight);
             StarField = new AStarNode[halfWidth * 2, halfHeight * 2];
             for (int i = 0; i < halfWidth * 2; i++) {
@@ -89,10 +89,8 @@ namespace TowerVersus.AI
 
         public void CheckGoalTowers() {
             AStarGeneration allGens = new AStarGeneration(this, nextGenID, nextList);
-            AStarGeneration newGen;
             foreach (MainTower mt in mainTowers) {
-                newGen = CheckGoalTower(mt);
-                allGens.Join(newGen);
+                allGens.Join(CheckGoalTower(mt));
             }
             ActiveGenerations.Add(allGens);
             nextGenID++;
@@ -197,15 +195,13 @@ namespace TowerVersus.AI
         }
         public AStarCoord GetCoord(Vector2 actualCoord) {
             AStarCoord retVal;
-            Vector2 acBase = new Vector2(actualCoord.X, actualCoord.Y);
-            retVal = (AStarCoord)acBase;
+            retVal = (AStarCoord)actualCoord;
             retVal += halfCoord;
             return retVal;
         }
         public AStarCoord GetCoordOffCenter(Vector2 actualCoord) {
             AStarCoord retVal;
-            Vector2 acBase = new Vector2(actualCoord.X, actualCoord.Y);
-            retVal = (AStarCoord)(acBase - new Vector2(Tower.basicSize / (float)2, Tower.basicSize / (float)2));
+            retVal = (AStarCoord)(actualCoord - new Vector2(Tower.basicSize / 2f, Tower.basicSize / 2f));
             retVal += halfCoord;
             return retVal;
         }
