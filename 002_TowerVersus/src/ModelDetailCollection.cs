@@ -60,8 +60,8 @@ namespace TowerVersus
             }
             for (int i = 0; i < Zones.Count; i++) {
                 if (Zones[i].cap > 1) {
-                    int minim = Zones[i].currentIndex - Zones[i].index;
-                    int index = Zones[i].index + ((minim + Zones[i].cap - 1) % (Zones[i].cap));
+                    int currentOffset = Zones[i].currentIndex - Zones[i].index;
+                    int index = Zones[i].index + ((currentOffset + Zones[i].cap - 1) % (Zones[i].cap));
                     if (models[Zones[i].currentIndex].AnimationPlayer.CurrentTime.CompareTo(models[index].AnimationPlayer.CurrentTime) > 0) {
                         Zones[i].SetCurrent(index);
                     }

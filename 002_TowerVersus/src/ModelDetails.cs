@@ -112,12 +112,12 @@ namespace TowerVersus
             }
             Bounds = bb;
 
-            float q;
+            float halfWidth;
             if(useZForWidth)
-                q = (bb.Max.Z - bb.Min.Z) / 2;
+                halfWidth = (bb.Max.Z - bb.Min.Z) / 2;
             else
-                q = (bb.Max.X - bb.Min.X) / 2;
-            ModelScale = finalSize / q;
+                halfWidth = (bb.Max.X - bb.Min.X) / 2;
+            ModelScale = finalSize / halfWidth;
 
             transformationMatrix = Matrix.CreateRotationZ(rZ) * Matrix.CreateRotationY(rY) * Matrix.CreateRotationX(rX);
         }
@@ -129,25 +129,24 @@ namespace TowerVersus
 
         public void CenterAlongXAxis(bool flip)
         {
-            float x, y;
+            float centerZ, offsetX;
             if (!flip)
             {
-                x = (Bounds.Max.Z + Bounds.Min.Z) / 2;
-                y = -Bounds.Min.X - ((Bounds.Max.Z - Bounds.Min.Z) / 2);
-                transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(y, 0, -x));
+                centerZ = (Bounds.Max.Z + Bounds.Min.Z) / 2;
+                offsetX = -Bounds.Min.X - ((Bounds.Max.Z - Bounds.Min.Z) / 2);
+                transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(offsetX, 0, -centerZ));
             }
             else
             {
-                x = (Bounds.Max.Z + Bounds.Min.Z) / 2;
-                y = -Bounds.Max.X + ((Bounds.Max.Z - Bounds.Min.Z) / 2);
-                transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(y, 0, -x));
+                centerZ = (Bounds.Max.Z + Bounds.Min.Z) / 2;
+                offsetX = -Bounds.Max.X + ((Bounds.Max.Z - Bounds.Min.Z) / 2);
+                transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(offsetX, 0, -centerZ));
             }
         }
 
         public void SetGroundLevel()
         {
-            float x = -Bounds.Min.Y;
-            transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(0, x, 0));
+            transformationMatrix = transformationMatrix * Matrix.CreateTranslation(new Vector3(0, -Bounds.Min.Y, 0));
         }
         public void SetTexture(int meshIndex, string altSkin)
         {
@@ -223,7 +222,7 @@ namespace TowerVersus
             else
             {
                 basicEffect = new SkinnedEffectNorm(Trunk.Inst.GraphicsDevice, (SkinnedEffect)e, copyTex);
-                ((SkinnedEffectNorm)basicEffect).LightMatrix = Matrix.CreateScale(0.375f, 1, .75f / (2f * (Trunk.Inst.Height / (float)Trunk.Inst.Width))) * Matrix.CreateTranslation(0.5f, 0, 0.5f);
+                basicEffect.LightMatrix = Matrix.CreateScale(0.375f, 1, .75f / (2f * (Trunk.Inst.Height / (float)Trunk.Inst.Width))) * Matrix.CreateTranslation(0.5f, 0, 0.5f);
             }
 
             basicEffect.EnableDefaultLighting();
@@ -328,8 +327,7 @@ namespace TowerVersus
 
         public Matrix GetBoneMatrixNonSkinned(Vector3 pos, float rot, bool flip, string boneName)
         {
-            int i = 0;
-            return GetBoneMatrixNonSkinned(pos, rot, flip, boneName, i);
+            return GetBoneMatrixNonSkinned(pos, rot, flip, boneName, 0);
         }
         public Matrix GetBoneMatrixNonSkinned(Vector3 pos, float rot, bool flip, string boneName, int boneOffset)
         {
@@ -349,8 +347,7 @@ namespace TowerVersus
 
         public void Draw(Vector3 position, float rotation, bool useSpec, bool flip, float alpha, Vector3 ambColor, bool useLocalTransforms, bool lightMapEnabled)
         {
-            Vector3 v = Vector3.Zero;
-            Draw(position, rotation, useSpec, flip, alpha, ambColor, useLocalTransforms, lightMapEnabled, v);
+            Draw(position, rotation, useSpec, flip, alpha, ambColor, useLocalTransforms, lightMapEnabled, Vector3.Zero);
         }
 
         public void Draw(Vector3 position, float rotation, bool useSpec, bool flip, float alpha, Vector3 ambColor, bool useLocalTransforms, bool lightMapEnabled, Vector3 diffuse)
@@ -359,8 +356,7 @@ namespace TowerVersus
         }
         public void Draw(Vector3 position, float rotation, bool useSpec, bool flip, Matrix scale, float alpha, Vector3 ambColor, bool useLocalTransforms, bool lightMapEnabled)
         {
-            Vector3 v = Vector3.Zero;
-            Draw(position, rotation, useSpec, flip, scale, alpha, ambColor, useLocalTransforms, lightMapEnabled, v);
+            Draw(position, rotation, useSpec, flip, scale, alpha, ambColor, useLocalTransforms, lightMapEnabled, Vector3.Zero);
         }
 
         public void Draw(Vector3 position, float rotation, bool useSpec, bool flip, Matrix scale, float alpha, Vector3 ambColor, bool useLocalTransforms, bool lightMapEnabled, Vector3 diffuse)

@@ -244,19 +244,19 @@ namespace TowerVersus.Effects
         currentNum = (int)(health * 99.99f);
         Color healthColor = health >= 0.75f ? Color.LawnGreen : health >= RedWarningLimit ? Color.Yellow : Color.OrangeRed;
         Color greenColor = Color.LawnGreen;
-        Color greenColor2 = greenColor;
-        Color greenColor3 = greenColor;
-        greenColor2.A = 0;
-        greenColor3.A = 64;
+        Color clearGreen = greenColor;
+        Color faintGreen = greenColor;
+        clearGreen.A = 0;
+        faintGreen.A = 64;
         DrawCountdownNumber(textPos, ref currentNum, healthColor);
         textPos -= new Vector2(numberDim.X, 0);
         DrawCountdownNumber(textPos, ref currentNum, healthColor);
         if (repairing)
         {
           textPos -= new Vector2(repairDim.X, 0);
-          DrawCountdownNumberString(textPos, NumberStrings[12], Color.Lerp(greenColor, greenColor2, textFlashPerc));
+          DrawCountdownNumberString(textPos, NumberStrings[12], Color.Lerp(greenColor, clearGreen, textFlashPerc));
           textPos += repairDim / 2;
-          Trunk.Inst.SpriteBatch.Draw(alphaCircle, textPos, null, Color.Lerp(greenColor3, greenColor2, textFlashPerc), 0, alphaCenter, Trunk.GetTrueSize(0.2f, alphaCircle.Width), SpriteEffects.None, 0.01f);
+          Trunk.Inst.SpriteBatch.Draw(alphaCircle, textPos, null, Color.Lerp(faintGreen, clearGreen, textFlashPerc), 0, alphaCenter, Trunk.GetTrueSize(0.2f, alphaCircle.Width), SpriteEffects.None, 0.01f);
         }
         else
         {

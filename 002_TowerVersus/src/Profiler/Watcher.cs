@@ -77,8 +77,7 @@ namespace TowerVersus.Profiler
         //stops the watch on the given stopwatch instance and saves the time (ms)
         public void StopRecordReset(Stopwatch s)
         {
-            long endTime = s.ElapsedMilliseconds - start;
-            CurTime += endTime;
+            CurTime += s.ElapsedMilliseconds - start;
             if (CurStart < 0)
                 CurStart = start;
         }

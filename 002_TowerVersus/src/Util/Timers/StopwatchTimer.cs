@@ -16,8 +16,8 @@ namespace TowerVersus
 
         public event StopwatchUpdateHandler UpdateEvent; //does NOT call on expire event
 
-        private readonly Timer _timer1 = new Timer();
-        private readonly Timer _timer2 = new Timer();
+        private readonly Timer _startTimer = new Timer();
+        private readonly Timer _expireTimer = new Timer();
 
         public StopwatchTimer(string name)
         {
@@ -35,33 +35,33 @@ namespace TowerVersus
 
         public bool Expired
         {
-            get { return _timer2.Expired; }
+            get { return _expireTimer.Expired; }
         }
 
         public bool Started
         {
-            get { return _timer1.Expired; }
+            get { return _startTimer.Expired; }
         }
         
         public void Reset()
         {
-            _timer1.Reset();
-            _timer2.Reset();
+            _startTimer.Reset();
+            _expireTimer.Reset();
         }
 
         public void Update(GameTime time)
         {
-            if (_timer1.Expired && !_timer2.Running && !_timer2.Expired)
+            if (_startTimer.Expired && !_expireTimer.Running && !_expireTimer.Expired)
             {
-                _timer2.Start();
+                _expireTimer.Start();
             }
-            if (_timer2.Expired)
+            if (_expireTimer.Expired)
             {
                 if (this.ExpiredEvent != null)
                     this.ExpiredEvent(this);
                 TimerManager.Instance.Remove(this);
             }
-            if (_timer2.Running && this.UpdateEvent!=null)
+            if (_expireTimer.Running && this.UpdateEvent!=null)
             {
                 this.UpdateEvent(this);
             }
@@ -72,8 +72,8 @@ namespace TowerVersus
         {
             get
             {
-                if (_timer2.Running)
-                    return _timer2.Delta;
+                if (_expireTimer.Running)
+                    return _expireTimer.Delta;
                 if (Started)
                 {
                     if (Expired)
@@ -86,38 +86,32 @@ namespace TowerVersus
 
         public float FloatSmoothStep(float start, float end)
         {
-            float delt = Delta;
-            return MathHelper.SmoothStep(start, end, delt);
+            return MathHelper.SmoothStep(start, end, Delta);
         }
 
         public Vector2 Vector2SmoothStep(Vector2 start, Vector2 end)
         {
-            float delt = Delta;
-            return Vector2.SmoothStep(start, end, delt);
+            return Vector2.SmoothStep(start, end, Delta);
         }
 
         public Vector3 Vector3SmoothStep(Vector3 start, Vector3 end)
         {
-            float delt = Delta;
-            return Vector3.SmoothStep(start, end, delt);
+            return Vector3.SmoothStep(start, end, Delta);
         }
 
         public Vector2 Vector2Lerp(Vector2 start, Vector2 end)
         {
-            float delt = Delta;
-            return Vector2.Lerp(start, end, delt);
+            return Vector2.Lerp(start, end, Delta);
         }
 
         public Vector3 Vector3Lerp(Vector3 start, Vector3 end)
         {
-            float delt = Delta;
-            return Vector3.Lerp(start, end, delt);
+            return Vector3.Lerp(start, end, Delta);
         }
 
         public Vector4 Vector4Lerp(Vector4 start, Vector4 end)
         {
-            float delt = Delta;
-            return Vector4.Lerp(start, end, delt);
+            return Vector4.Lerp(start, end, Delta);
         }
 
         #region propertywrappers
@@ -126,11 +120,11 @@ namespace TowerVersus
         {
             get
             {
-                return _timer2.SecondsUntilExpire;
+                return _expireTimer.SecondsUntilExpire;
             }
             set
             {
-                _timer2.SecondsUntilExpire = value;
+                _expireTimer.SecondsUntilExpire = value;
             }
         }
 
@@ -138,11 +132,11 @@ namespace TowerVersus
         {
             get
             {
-                return _timer1.SecondsUntilExpire;
+                return _startTimer.SecondsUntilExpire;
             }
             set
             {
-                _timer1.SecondsUntilExpire = value;
+                _startTimer.SecondsUntilExpire = value;
             }
         }
 
@@ -150,11 +144,11 @@ namespace TowerVersus
         {
             get
             {
-                return _timer2.MillisecondsUntilExpire;
+                return _expireTimer.MillisecondsUntilExpire;
             }
             set
             {
-                _timer2.MillisecondsUntilExpire = value;
+                _expireTimer.MillisecondsUntilExpire = value;
             }
         }
 
@@ -162,11 +156,11 @@ namespace TowerVersus
         {
             get
             {
-                return _timer1.MillisecondsUntilExpire;
+                return _startTimer.MillisecondsUntilExpire;
             }
             set
             {
-                _timer1.MillisecondsUntilExpire = value;
+                _startTimer.MillisecondsUntilExpire = value;
             }
         }
 
@@ -174,11 +168,11 @@ namespace TowerVersus
         {
             get
             {
-                return _timer2.Loop;
+                return _expireTimer.Loop;
             }
             set
             {
-                _timer2.Loop = value;
+                _expireTimer.Loop = value;
             }
         }
 
@@ -186,8 +180,8 @@ namespace TowerVersus
 
         public void Start()
         {
-            _timer2.Reset();
-            _timer1.Start();
+            _expireTimer.Reset();
+            _startTimer.Start();
             if(!TimerManager.Instance.StopwatchTimerList.Contains(this))
                 TimerManager.Instance.Add(this);
         }
